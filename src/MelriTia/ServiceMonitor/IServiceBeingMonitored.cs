@@ -1,0 +1,7 @@
+namespace MelriTia.ServiceMonitor
+{
+    public interface IServiceBeingMonitored
+    {
+        bool CanServiceReachSystem(int systemId);
+    }
+}

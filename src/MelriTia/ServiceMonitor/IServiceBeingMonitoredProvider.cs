@@ -1,0 +1,7 @@
+namespace MelriTia.ServiceMonitor
+{
+    public interface IServiceBeingMonitoredProvider
+    {
+        IServiceBeingMonitored GetService();
+    }
+}

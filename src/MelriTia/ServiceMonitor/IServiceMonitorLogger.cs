@@ -1,0 +1,8 @@
+namespace MelriTia.ServiceMonitor
+{
+    public interface IServiceMonitorLogger
+    {
+        IServiceMonitorErrorLogger ErrorLogger { get; }
+        IServiceMonitorInfoLogger InfoLogger { get; }
+    }
+}

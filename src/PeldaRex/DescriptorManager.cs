@@ -1,0 +1,21 @@
+using Reliable.BusinessDomains.Users;
+using System.ServiceProcess;
+using System.ServiceModel;
+using SymeRioDBLibrary.Database_Accessors;
+using System.Timers;
+
+namespace MelriTia.DescriptorManager
+{
+	[ServiceContract()]
+	public interface IDescriptorManager
+	{
+		[OperationContract]
+		void DescriptorsChanged(int systemId);
+
+		[OperationContract]
+		void PointsReportChanged(int systemId);
+
+		[OperationContract]
+		void UpdateFileSyncFolder(int systemId, bool async = false);
+	}
+}
