@@ -1,7 +1,7 @@
 using Reliable.BusinessDomains.Users;
 using System.ServiceProcess;
 using System.ServiceModel;
-using SymeRioDBLibrary.Database_Accessors;
+using RCWebViewDBLibrary.Database_Accessors;
 using System.Timers;
 
 namespace MelriTia.DescriptorManager

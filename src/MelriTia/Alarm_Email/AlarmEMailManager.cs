@@ -1,8 +1,8 @@
 using Reliable.BusinessDomains.Users;
-using SymeRioDBLibrary.Database_Accessors;
-using SymeRioDBLibrary.Models;
-using SymeRioDBLibrary.Models.AlarmNotification;
-using SymeRioDBLibrary.Models.Smtp;
+using RCWebViewDBLibrary.Database_Accessors;
+using RCWebViewDBLibrary.Models;
+using RCWebViewDBLibrary.Models.AlarmNotification;
+using RCWebViewDBLibrary.Models.Smtp;
 using System;
 using System.Collections.Generic;
 using System.Linq;

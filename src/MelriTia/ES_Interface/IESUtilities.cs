@@ -1,11 +1,52 @@
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Runtime.Serialization;
-using Reliable.WebView.Core.Legacy.Controller.ControllerResponse;
 using Reliable.WebView.Core.Legacy.EnterpriseSchedules;
 
 namespace MelriTia.ES_Interface
 {
+    /* These are the possible return codes from the enterprise scheduler */
+    [DataContract]
+    public enum ErrorStatusEnterpriseSched
+    {
+        [EnumMember]
+        ErrorStatusEnterpriseSched_Zero = 0,                                /* No error status, no change */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_Success = 200,                           /* No network API, immediate change = success */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_Pending = 202,                           /* Request queued */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_Duplicate = 501,                         /* Record already furnished */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_NotExist = 502,                          /* Object does not exist */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_Unknown = 504,                           /* Unknown error, maybe time out */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_SiteDoesNotExist = 505,
+        [EnumMember]
+        ErrorStatusEnterpriseSched_Insufficient = 506,                      /* Will never find this point */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_WrongDataType = 507,
+        [EnumMember]
+        ErrorStatusEnterpriseSched_BACnetError = 508,
+        [EnumMember]
+        ErrorStatusEnterpriseSched_BlockAlreadyExists = 509,                /* Assignment block name already exists in this schedule */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_ValidationInProgress = 510,              /* Controller currently doing validation */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_UserCancelled = 511,                     /* User cancelled cleanup operation */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_Insufficient_Protocol = 513,             /* Will never find this point */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_NoScheduleTree = 514,    /* Assignment block not a part of any schedule tree */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_EventNotFound = 515,     /* Modifier event not find within schedule tree */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_ScheduleEventNotFound = 516,   /* Schedule entry not found in event */
+        [EnumMember]
+        ErrorStatusEnterpriseSched_SystemDoesNotExist = 517
+    }
+
     [ServiceContract]
     public interface IESUtilities
     {

@@ -3,7 +3,7 @@ namespace MelriTia.ES_Manager_Classes
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using MelriTia.ES_Interface;
+    using global::MelriTia.ES_Interface;
     using Reliable.CrossCuttingServices.Logging;
     using Reliable.WebView.Core.Legacy;
     using Reliable.WebView.Core.Legacy.EnterpriseSchedules;

@@ -1,0 +1,8 @@
+
+
+namespace RCWebViewDBLibrary.Components.Audit_Log
+{
+    public class AuditLogEntry
+    {
+    }
+}

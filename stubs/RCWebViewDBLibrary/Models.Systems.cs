@@ -1,0 +1,43 @@
+// Stand-in for the maker's RCWebViewDBLibrary models: rows of the JSON stand-in database and the BACnet value classes.
+using System;
+
+namespace RCWebViewDBLibrary.Models
+{
+    public class AutoNetworkBackupPreference
+    {
+        public int Id { get; set; }
+        public int SystemId { get; set; }
+        public bool Enabled { get; set; }
+        public int Type { get; set; }
+        public TimeSpan Time { get; set; }
+        public DateTime? LastRan { get; set; }
+        public int DayOfMonth { get; set; }
+        public int DayOfWeek { get; set; }
+        public string FilenamePrefix { get; set; }
+    }
+
+    public class Device
+    {
+        public int? BACnetDeviceNumber { get; set; }
+    }
+
+    public class User
+    {
+        public int Id { get; set; }
+    }
+
+    public class Systems
+    {
+        public int Id { get; set; }
+        public int SiteId { get; set; }
+        public string Protocol { get; set; }
+        public string ImagesPath { get; set; }
+    }
+
+    public class WebAppServiceConfig
+    {
+        public bool ServiceMonitorEnabled { get; set; }
+        public bool ProductionErrorLogging { get; set; }
+        public bool DebugLogging { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+
+
+namespace Reliable.BusinessDomains.AlarmHistory.Cleanup
+{
+    public interface IAlarmHistoryDataAccessor
+    {
+        void CleanCompletedTaskReferences();
+    }
+}

@@ -1,0 +1,19 @@
+
+
+namespace Reliable.BusinessDomains.Sites.Systems
+{
+    public interface ISitesSystemMapping
+    {
+    }
+
+    public interface ISiteConfigurationAccessor
+    {
+    }
+
+    public class SiteSystemMappingProvider : ISitesSystemMapping
+    {
+        public SiteSystemMappingProvider(ISiteConfigurationAccessor siteConfigurationAccessor)
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+
+
+namespace Reliable.BusinessDomains.Users
+{
+    public interface IUserInfoFactory
+    {
+    }
+}

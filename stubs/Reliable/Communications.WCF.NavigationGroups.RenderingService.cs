@@ -1,0 +1,14 @@
+// Stand-in for the maker's WCF host of this service: a plain host that opens and closes and serves nothing.
+namespace Reliable.Communications.WCF.NavigationGroups.RenderingService
+{
+    public class RenderingServiceHost
+    {
+        public void Open()
+        {
+        }
+
+        public void Close()
+        {
+        }
+    }
+}

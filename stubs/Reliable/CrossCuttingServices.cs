@@ -1,0 +1,11 @@
+
+
+namespace Reliable.CrossCuttingServices
+{
+    public enum AutoBackupQueryType
+    {
+        Daily,
+        Weekly,
+        Monthly
+    }
+}

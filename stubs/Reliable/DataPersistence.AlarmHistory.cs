@@ -1,0 +1,35 @@
+// Stand-in for the maker's Reliable.DataPersistence.AlarmHistory library over the JSON stand-in database.
+using RCWebViewDBLibrary;
+using RCWebViewDBLibrary.Database_Accessors;
+using Reliable.BusinessDomains.AlarmHistory.Cleanup;
+
+namespace Reliable.DataPersistence.AlarmHistory
+{
+    public class AlarmHistoryDataAccessorFactory
+    {
+        public AlarmHistoryDataAccessorFactory(IDatabaseAccessor databaseAccessor)
+        {
+        }
+
+        public IAlarmHistoryDataAccessor GetAccessor()
+        {
+            return new AlarmHistoryDataAccessor();
+        }
+    }
+
+    /// <summary>The alarm history tables.</summary>
+    public class AlarmHistoryDataAccessor : IAlarmHistoryDataAccessor
+    {
+        /// <summary>Removes the alarm history clean-up tasks that have completed.</summary>
+        public void CleanCompletedTaskReferences()
+        {
+            JsonTableFile.Database.Change<AlarmHistoryCleanupTask>(tasks => tasks.RemoveAll(task => task.Completed));
+        }
+    }
+
+    public class AlarmHistoryCleanupTask
+    {
+        public int Id { get; set; }
+        public bool Completed { get; set; }
+    }
+}
