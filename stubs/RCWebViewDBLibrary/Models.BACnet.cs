@@ -26,24 +26,30 @@ namespace RCWebViewDBLibrary.Models
     {
     }
 
+    /// <summary>One time value of an event: a time of day ("HH:mm:ss") and the value that starts then.</summary>
     public class CBACnetTimeValue
     {
         public CBACnetTimeValue(EventTimeValue eventTimeValue)
         {
+            Time = eventTimeValue.Time;
+            Value = eventTimeValue.Value;
         }
 
         public string Time { get; set; }
         public object Value { get; set; }
     }
 
+    /// <summary>The time values of an event.</summary>
     public class CBACnetTimeValues
     {
         public CBACnetTimeValues()
         {
+            List = new List<CBACnetTimeValue>();
         }
 
-        public CBACnetTimeValues(CBACnetTimeValues cBACnetTimeValues)
+        public CBACnetTimeValues(CBACnetTimeValues timeValues)
         {
+            List = new List<CBACnetTimeValue>(timeValues.List);
         }
 
         public CBACnetTimeValues(CBACnetTimeValues cBACnetTimeValues, RC_DT_VALTAGS rC_DT_VALTAGS)
@@ -56,9 +62,10 @@ namespace RCWebViewDBLibrary.Models
 
         public List<CBACnetTimeValue> List { get; set; }
 
-        public static int TimeValueCompare(CBACnetTimeValue cBACnetTimeValue, CBACnetTimeValue cBACnetTimeValue2)
+        /// <summary>Orders time values by their time of day.</summary>
+        public static int TimeValueCompare(CBACnetTimeValue first, CBACnetTimeValue second)
         {
-            throw new NotImplementedException();
+            return TimeSpan.Parse(first.Time).CompareTo(TimeSpan.Parse(second.Time));
         }
     }
 
@@ -74,80 +81,6 @@ namespace RCWebViewDBLibrary.Models
 
         public CBACnetWeekly(Events events)
         {
-        }
-    }
-
-    public class CRepeat
-    {
-        public CRepeat(Events events)
-        {
-        }
-
-        public bool EventInViewRange(DateTime date, DateTime date2)
-        {
-            throw new NotImplementedException();
-        }
-
-        public enum BACNET_DATE_TYPE
-        {
-            SINGLE,
-            RANGE,
-            WEEK_N_DAY,
-            CALENDAR
-        }
-    }
-
-    public class CBACnetDate
-    {
-        public CBACnetDate(Events events)
-        {
-        }
-
-        public DateTime? GetLastStartDateFrom(DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-    }
-
-    public class CBACnetDateRange
-    {
-        public CBACnetDateRange(Events events)
-        {
-        }
-
-        public CBACnetDateRange(DateTime? date, DateTime? date2, StringBuilder stringBuilder)
-        {
-        }
-
-        public RC_BACNET_DATERANGE DateRange { get; set; }
-
-        public DateTime? GetLastStartDateFrom(DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-    }
-
-    public class CBACnetWeekNDay
-    {
-        public CBACnetWeekNDay(Events events)
-        {
-        }
-
-        public DateTime? GetLastStartDateFrom(DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-    }
-
-    public class CBACnetCalendar
-    {
-        public CBACnetCalendar(Events events, bool flag)
-        {
-        }
-
-        public DateTime? GetLastStartDateFrom(DateTime date)
-        {
-            throw new NotImplementedException();
         }
     }
 

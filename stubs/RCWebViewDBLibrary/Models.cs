@@ -2,7 +2,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DaldaTo;
+using Newtonsoft.Json;
 
 namespace RCWebViewDBLibrary.Models
 {
@@ -98,8 +100,9 @@ namespace RCWebViewDBLibrary.Models
         public string Label { get; set; }
         public int EventType { get; set; }
         public int? WeeklyDay { get; set; }
-        public CBACnetTimeValues Tvs { get; set; }
-        public IEnumerable<EventTimeValue> EventTimeValues { get; set; }
+        [JsonIgnore]
+        public CBACnetTimeValues Tvs => new CBACnetTimeValues { List = EventTimeValues.Select(timeValue => new CBACnetTimeValue(timeValue)).ToList() };
+        public List<EventTimeValue> EventTimeValues { get; set; } = new List<EventTimeValue>();
         public DateTime? StartDate { get; set; }
         public DateTime? EndDate { get; set; }
         public int? DateYear { get; set; }
