@@ -1,14 +1,11 @@
+// Stand-in for DaldaTo, the RC-WebView service and the BACnet controllers behind it: the controllers' objects are kept
+// in a JSON file (JsonTableFile.Controllers).
 using System;
 
 namespace DaldaTo
 {
-    public class Webview
+    public partial class Webview
     {
-        public DateTime LastModified(int id)
-        {
-            throw new NotImplementedException();
-        }
-
         public void SetBACnetCalendar(int id, string text, BACnetCalendar bACnetCalendar)
         {
             throw new NotImplementedException();

@@ -1,8 +1,15 @@
-
+// Stand-in for the maker's RCWebViewDBLibrary audit log: one row of the AuditLogEntry table of the JSON stand-in database.
+using System;
 
 namespace RCWebViewDBLibrary.Components.Audit_Log
 {
     public class AuditLogEntry
     {
+        public int Id { get; set; }
+        public DateTime Date { get; set; } = DateTime.Now;
+        public string Action { get; set; }
+        public string Details { get; set; }
+        public int? UserId { get; set; }
+        public string IpAddress { get; set; }
     }
 }

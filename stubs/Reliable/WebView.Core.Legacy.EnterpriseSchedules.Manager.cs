@@ -1,3 +1,4 @@
+// Stand-in for the maker's Reliable.WebView.Core.Legacy enterprise schedule manager types.
 using Newtonsoft.Json.Linq;
 
 namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules.Manager
@@ -9,11 +10,5 @@ namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules.Manager
         }
 
         public bool UnknownObject { get; set; }
-    }
-
-    public class ScheduleReportCreationTask
-    {
-        public int EventId { get; set; }
-        public int ScheduleReportId { get; set; }
     }
 }

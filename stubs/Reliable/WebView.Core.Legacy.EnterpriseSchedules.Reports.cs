@@ -19,3 +19,12 @@ namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules
         }
     }
 }
+
+namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules.Manager
+{
+    public class ScheduleReportCreationTask
+    {
+        public int EventId { get; set; }
+        public int ScheduleReportId { get; set; }
+    }
+}

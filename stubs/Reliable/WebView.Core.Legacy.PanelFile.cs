@@ -1,3 +1,4 @@
+// Stand-in for the maker's Reliable.WebView.Core.Legacy panel file library.
 using System;
 using System.Collections.Generic;
 using RCWebViewDBLibrary.Models;
@@ -25,5 +26,13 @@ namespace Reliable.WebView.Core.Legacy.PanelFile
         {
             throw new NotImplementedException();
         }
+    }
+}
+
+namespace Reliable.WebView.Core.Legacy
+{
+    public class MultipleResult
+    {
+        public int Status { get; set; }
     }
 }

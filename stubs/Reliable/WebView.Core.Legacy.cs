@@ -9,11 +9,6 @@ using Reliable.WebView.Core.Legacy.EnterpriseSchedules.Logging;
 
 namespace Reliable.WebView.Core.Legacy
 {
-    public class MultipleResult
-    {
-        public int Status { get; set; }
-    }
-
     public static class LegacyDataAccessor
     {
         public static void InsertException(Exception exception)
