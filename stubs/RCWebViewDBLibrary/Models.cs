@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 
 namespace RCWebViewDBLibrary.Models
 {
-    /// <summary>The tables of the service's database, read when first asked for and written back by SubmitChanges.</summary>
+    /// <summary>The tables of the service's database, read when first asked for; SubmitChanges adds the rows inserted since.</summary>
     public class AdminConfigDataContext : IDisposable
     {
         private readonly Dictionary<Type, ITable> tables = new Dictionary<Type, ITable>();
@@ -51,6 +51,7 @@ namespace RCWebViewDBLibrary.Models
     public class Table<T> : ITable, IEnumerable<T>
     {
         private readonly List<T> rows;
+        private readonly List<T> inserted = new List<T>();
 
         public Table(AdminConfigDataContext context, List<T> rows)
         {
@@ -63,15 +64,16 @@ namespace RCWebViewDBLibrary.Models
         public void InsertOnSubmit(T row)
         {
             rows.Add(row);
+            inserted.Add(row);
         }
 
         public void Submit()
         {
-            JsonTableFile.Database.Change<T>(stored =>
+            foreach (var row in inserted)
             {
-                stored.Clear();
-                stored.AddRange(rows);
-            });
+                JsonTableFile.Database.Insert(row, typeof(T).Name);
+            }
+            inserted.Clear();
         }
 
         public IEnumerator<T> GetEnumerator()
