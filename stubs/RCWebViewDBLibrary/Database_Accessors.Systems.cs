@@ -5,6 +5,7 @@ using RCWebViewDBLibrary.Models;
 
 namespace RCWebViewDBLibrary.Database_Accessors
 {
+    /// <summary>The systems: rows of the Systems table.</summary>
     public class SystemsAccessor
     {
         public SystemsAccessor(IDatabaseAccessor databaseAccessor)

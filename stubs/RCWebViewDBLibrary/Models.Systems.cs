@@ -34,6 +34,7 @@ namespace RCWebViewDBLibrary.Models
         public string ImagesPath { get; set; }
     }
 
+    /// <summary>The web app service's settings: whether the service monitor runs and which of its entries are logged.</summary>
     public class WebAppServiceConfig
     {
         public bool ServiceMonitorEnabled { get; set; }
