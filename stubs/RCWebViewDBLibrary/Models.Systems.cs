@@ -26,12 +26,16 @@ namespace RCWebViewDBLibrary.Models
         public int Id { get; set; }
     }
 
+    /// <summary>A system (one network of controllers) and the folders of its files.</summary>
     public class Systems
     {
         public int Id { get; set; }
         public int SiteId { get; set; }
         public string Protocol { get; set; }
         public string ImagesPath { get; set; }
+        public string DescriptorsPath { get; set; }
+        public string PointsReportsPath { get; set; }
+        public string FileSyncPath { get; set; }
     }
 
     public class WebAppServiceConfig
