@@ -13,24 +13,26 @@ namespace RCWebViewDBLibrary.Database_Accessors
             return JsonTableFile.Database.Rows<AutoNetworkBackupPreference>().Where(preference => preference.Enabled).ToList();
         }
 
+        /// <summary>Records now as the time the preference's backup last ran.</summary>
         public static void UpdateLastRan(AutoNetworkBackupPreference autoNetworkBackupPreference)
         {
-            throw new NotImplementedException();
+            JsonTableFile.Database.Change<AutoNetworkBackupPreference>(rows => rows.First(row => row.Id == autoNetworkBackupPreference.Id).LastRan = DateTime.Now);
         }
 
         public static User GetAdminUser()
         {
-            throw new NotImplementedException();
+            return JsonTableFile.Database.Rows<User>().FirstOrDefault(user => user.IsAdmin);
         }
 
-        public static List<Device> GetDevicesForSystem(int id, bool flag, int id2)
+        /// <summary>The devices of a system (the stand-in holds no offline or network filter: the backup asks for all).</summary>
+        public static List<Device> GetDevicesForSystem(int systemId, bool offlineOnly, int networkNumber)
         {
-            throw new NotImplementedException();
+            return JsonTableFile.Database.Rows<Device>().Where(device => device.SystemId == systemId).ToList();
         }
 
-        public static Systems GetSystem(int id)
+        public static Systems GetSystem(int systemId)
         {
-            throw new NotImplementedException();
+            return JsonTableFile.Database.Rows<Systems>().First(system => system.Id == systemId);
         }
     }
 }

@@ -1,8 +1,10 @@
 // Stand-in for the maker's RCWebViewDBLibrary models: rows of the JSON stand-in database and the BACnet value classes.
 using System;
+using Reliable.WebView.Core.Legacy.SystemTree;
 
 namespace RCWebViewDBLibrary.Models
 {
+    /// <summary>An automatic backup of a system's panel files; Type is an AutoBackupQueryType.</summary>
     public class AutoNetworkBackupPreference
     {
         public int Id { get; set; }
@@ -16,14 +18,18 @@ namespace RCWebViewDBLibrary.Models
         public string FilenamePrefix { get; set; }
     }
 
+    /// <summary>A controller of a system, with the panel file type the system tree knows it by.</summary>
     public class Device
     {
+        public int SystemId { get; set; }
         public int? BACnetDeviceNumber { get; set; }
+        public PanelFileCompatibilityTypes PanelType { get; set; }
     }
 
     public class User
     {
         public int Id { get; set; }
+        public bool IsAdmin { get; set; }
     }
 
     public class Systems
