@@ -25,14 +25,14 @@ namespace Reliable.WebView.Core.Legacy.PanelFile
     {
         private readonly ConcurrentDictionary<string, Task> processes = new ConcurrentDictionary<string, Task>();
 
-        /// <summary>510 while the process runs, 200 once it is done, 500 when it failed.</summary>
+        /// <summary>510 while the process runs, 200 once it is done, 500 when it failed (the other arguments are not modelled).</summary>
         public object GetPanelFileStatus(SystemJobConfiguration jobConfiguration, string processId, string operation, int userId, bool restore, string filter, bool includeFiles, bool includeDevices)
         {
             var process = processes[processId];
             return new MultipleResult { Status = !process.IsCompleted ? 510 : process.IsFaulted ? 500 : 200 };
         }
 
-        /// <summary>Starts writing each device's panel file (as the controller holds it) to its file name.</summary>
+        /// <summary>Starts backing up each device's panel file (as the controller holds it) to its file name; the flags and texts are not modelled.</summary>
         public void PerformOperation(int systemId, List<PanelFileResult.PanelFileStorage> panelFiles, string processId, bool backup, bool overwrite, string password, string comment)
         {
             processes[processId] = Task.Run(() =>
