@@ -26,7 +26,7 @@ namespace MelriTia.Tests
                 Device = devices.Select((type, index) => new { SystemId = 1, BACnetDeviceNumber = 1001 + index, PanelType = type }),
                 AutoNetworkBackupPreference = new[]
                 {
-                    new { Id = 1, SystemId = 1, Enabled = true, Type = 2, Time = "00:00:00", LastRan = DateTime.Now.AddDays(-2), FilenamePrefix = "Nightly_" }
+                    new { Id = 1, SystemId = 1, Enabled = true, Type = 0, Time = "00:00:00", LastRan = DateTime.Now.AddDays(-2), FilenamePrefix = "Nightly_" }
                 }
             });
             var controllers = JsonConvert.SerializeObject(new { PanelFiles = devices.Select((type, index) => new { SystemId = 1, Device = 1001 + index, Contents = "panel " + (1001 + index) }) });
@@ -53,18 +53,18 @@ namespace MelriTia.Tests
             }
         }
 
-        /// <summary>At Thursday 10 December 2026, 10:30: is a backup of the type (0 monthly, 1 weekly, 2 daily) due?</summary>
+        /// <summary>At Thursday 10 December 2026, 10:30: is a backup of the type (0 daily, 1 weekly, 2 monthly) due?</summary>
         [Theory]
-        [InlineData(2, 0, 0, "10:30", null, true)]
-        [InlineData(2, 0, 0, "10:31", null, false)]
-        [InlineData(2, 0, 0, "11:00", null, false)]
-        [InlineData(2, 0, 0, "10:00", 25, true)]
-        [InlineData(2, 0, 0, "10:00", 12, false)]
-        [InlineData(2, 0, 0, "10:00", null, false)]
+        [InlineData(0, 0, 0, "10:30", null, true)]
+        [InlineData(0, 0, 0, "10:31", null, false)]
+        [InlineData(0, 0, 0, "11:00", null, false)]
+        [InlineData(0, 0, 0, "10:00", 25, true)]
+        [InlineData(0, 0, 0, "10:00", 12, false)]
+        [InlineData(0, 0, 0, "10:00", null, false)]
         [InlineData(1, 4, 0, "10:30", null, true)]
         [InlineData(1, 3, 0, "10:30", null, false)]
-        [InlineData(0, 0, 10, "10:30", null, true)]
-        [InlineData(0, 0, 11, "10:30", null, false)]
+        [InlineData(2, 0, 10, "10:30", null, true)]
+        [InlineData(2, 0, 11, "10:30", null, false)]
         [InlineData(5, 4, 10, "10:30", null, false)]
         public void ABackupIsDueOnItsDayAtItsTimeOrOnceADayLater(int type, int dayOfWeek, int dayOfMonth, string time, int? hoursSinceLastRan, bool due)
         {

@@ -5,8 +5,8 @@ namespace Reliable.CrossCuttingServices
     /// <summary>How often an automatic backup runs: the AutoNetworkBackupPreference's Type column.</summary>
     public enum AutoBackupQueryType
     {
-        Monthly,
+        Daily,
         Weekly,
-        Daily
+        Monthly
     }
 }
