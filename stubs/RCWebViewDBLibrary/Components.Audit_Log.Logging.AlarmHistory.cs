@@ -6,5 +6,9 @@ namespace RCWebViewDBLibrary.Components.Audit_Log.Logging
     /// <summary>Describes the audit log entries of the automatic alarm history clean-up.</summary>
     public class AutomaticCleanupLogBuilder : AuditLogBuilder, IAutomaticCleanupLogBuilder
     {
+        public void AutomaticCleanup(int siteId, int deletedCount, int daysToKeep)
+        {
+            Describe("Alarm history automatic clean-up", $"Site {siteId}: {deletedCount} alarm history entries older than {daysToKeep} days were deleted.");
+        }
     }
 }

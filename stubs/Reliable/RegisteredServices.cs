@@ -3,12 +3,6 @@
 
 namespace Reliable.WebView.DataPersistence.Logs
 {
-    using Reliable.BusinessDomains.ExceptionLogging;
-
-    public class ExceptionLogAccessor : IExceptionLogDataAccessor
-    {
-    }
-
     public class ExceptionLogContext
     {
     }

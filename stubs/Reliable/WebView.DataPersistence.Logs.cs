@@ -1,4 +1,6 @@
+// Stand-in for the maker's Reliable.WebView.DataPersistence.Logs library: the ExceptionLog table of the JSON stand-in database.
 using System;
+using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Database_Accessors;
 using Reliable.BusinessDomains.ExceptionLogging;
 
@@ -12,7 +14,16 @@ namespace Reliable.WebView.DataPersistence.Logs
 
         public IExceptionLogDataAccessor GetExceptionLogAccessor()
         {
-            throw new NotImplementedException();
+            return new ExceptionLogAccessor();
+        }
+    }
+
+    /// <summary>Adds rows to the ExceptionLog table (as GeneralDBAccessor.InsertException does).</summary>
+    public class ExceptionLogAccessor : IExceptionLogDataAccessor
+    {
+        public void InsertException(DateTime date, string message, string exception)
+        {
+            JsonTableFile.Database.Insert(new { Date = date, Message = message, Exception = exception }, "ExceptionLog");
         }
     }
 }
