@@ -430,6 +430,7 @@ namespace MelriTia.ES_Manager_Classes
               Mne = retURL
             };
             retVal = retURL;
+            calendarBACnetError = null;
 
             logDetails.AppendLine("Successfully created calendar at location \"" + retVal + "\"");
           }

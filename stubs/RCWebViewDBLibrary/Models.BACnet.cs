@@ -1,6 +1,7 @@
 // Stand-in for the maker's RCWebViewDBLibrary models: rows of the JSON stand-in database and the BACnet value classes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using DaldaTo;
 
@@ -52,12 +53,19 @@ namespace RCWebViewDBLibrary.Models
             List = new List<CBACnetTimeValue>(timeValues.List);
         }
 
-        public CBACnetTimeValues(CBACnetTimeValues cBACnetTimeValues, RC_DT_VALTAGS rC_DT_VALTAGS)
+        /// <summary>The time values of an event as the controller is sent them (until the end of the day is not sent),
+        /// with the values read as the schedule's data type.</summary>
+        public CBACnetTimeValues(CBACnetTimeValues timeValues, RC_DT_VALTAGS dataType)
         {
+            List = timeValues.List.Where(timeValue => timeValue.Time != "23:59:59")
+                .Select(timeValue => Read(timeValue.Time, timeValue.Value, dataType)).ToList();
         }
 
-        public CBACnetTimeValues(ref TimeValueCollection timeValueCollection, RC_DT_VALTAGS rC_DT_VALTAGS)
+        /// <summary>The time values of a day read from the controller, with the values read as the schedule's data type.</summary>
+        public CBACnetTimeValues(ref TimeValueCollection timeValues, RC_DT_VALTAGS dataType)
         {
+            List = (timeValues ?? new TimeValueCollection())
+                .Select(timeValue => Read($"{timeValue.Time.hour:00}:{timeValue.Time.minute:00}:{timeValue.Time.second:00}", timeValue.Data, dataType)).ToList();
         }
 
         public List<CBACnetTimeValue> List { get; set; }
@@ -67,29 +75,78 @@ namespace RCWebViewDBLibrary.Models
         {
             return TimeSpan.Parse(first.Time).CompareTo(TimeSpan.Parse(second.Time));
         }
+
+        /// <summary>Whether both hold the same times with the same values, in the same order.</summary>
+        public bool Equals(CBACnetTimeValues other)
+        {
+            return other != null && List.Select(timeValue => timeValue.Time + "=" + timeValue.Value)
+                .SequenceEqual(other.List.Select(timeValue => timeValue.Time + "=" + timeValue.Value));
+        }
+
+        /// <summary>A time value with its time as "HH:mm:ss" and its value as the controller takes it for the data type
+        /// (none when relinquished; 1 when it is no number).</summary>
+        private static CBACnetTimeValue Read(string time, object value, RC_DT_VALTAGS dataType)
+        {
+            var text = Convert.ToString(value);
+            string read = null;
+            if (value != null && dataType == RC_DT_VALTAGS.DATATYPE_REAL)
+            {
+                read = (float.TryParse(text, out var real) ? real : 1).ToString();
+            }
+            else if (value != null && (dataType == RC_DT_VALTAGS.DATATYPE_INT || dataType == RC_DT_VALTAGS.DATATYPE_WORD))
+            {
+                read = (int.TryParse(text, out var whole) ? whole : 1).ToString();
+            }
+            return new CBACnetTimeValue(new EventTimeValue
+            {
+                Time = TimeSpan.TryParse(time, out var timeOfDay) ? timeOfDay.ToString(@"hh\:mm\:ss") : time,
+                Value = read
+            });
+        }
     }
 
+    /// <summary>The day of a weekly event (0 Sunday to 6 Saturday).</summary>
     public class CBACnetWeekly
     {
         public CBACnetWeekly()
         {
         }
 
-        public CBACnetWeekly(byte value)
+        public CBACnetWeekly(byte day)
         {
+            Day = day;
         }
 
-        public CBACnetWeekly(Events events)
+        public CBACnetWeekly(Events weeklyEvent)
         {
+            Day = weeklyEvent.WeeklyDay;
+        }
+
+        public int? Day { get; set; }
+
+        public bool Equals(CBACnetWeekly other)
+        {
+            return other != null && Day == other.Day;
         }
     }
 
+    /// <summary>A calendar object waiting to be written to a controller (the CalendarUpdateOperation table).</summary>
     public class CalendarUpdateOperation
     {
-        public CalendarUpdateOperation(int id, int id2, string text, CalEntryCollection calEntryCollection, StringBuilder stringBuilder)
+        public CalendarUpdateOperation()
         {
         }
 
+        public CalendarUpdateOperation(int entId, int systemId, string calendarMne, CalEntryCollection entries, StringBuilder logDetails)
+        {
+            EnterpriseScheduleId = entId;
+            SystemId = systemId;
+            Mne = calendarMne;
+            Calendar = new BACnetCalendar { Mne = calendarMne, DateList = entries };
+            logDetails?.AppendLine($"Calendar {calendarMne} of system {systemId} waits to be written with {entries.Count} entries.");
+        }
+
+        public int EnterpriseScheduleId { get; set; }
         public int SystemId { get; set; }
         public string Mne { get; set; }
         public BACnetCalendar Calendar { get; set; }

@@ -128,8 +128,10 @@ namespace RCWebViewDBLibrary.Models
         public string Value { get; set; }
     }
 
+    /// <summary>A date pattern of a schedule event repeating over a date range.</summary>
     public class Calendar
     {
+        public int ScheduleEventId { get; set; }
         public int EventType { get; set; }
         public int? DateYear { get; set; }
         public int? DateMonth { get; set; }
@@ -146,6 +148,7 @@ namespace RCWebViewDBLibrary.Models
         public int SystemId { get; set; }
     }
 
+    /// <summary>An event of a schedule; ControllerIndex orders the schedule's events.</summary>
     public class ScheduleEvent
     {
         public int Id { get; set; }
@@ -154,6 +157,7 @@ namespace RCWebViewDBLibrary.Models
         public string CalendarMne { get; set; }
         public int EventPriority { get; set; }
         public bool Processing { get; set; }
+        public int ControllerIndex { get; set; }
     }
 
     /// <summary>A schedule waiting in the enterprise schedule queue to be sent to its controller.</summary>
@@ -173,6 +177,8 @@ namespace RCWebViewDBLibrary.Models
         public string Label { get; set; }
         public string ScheduleBacnetMne { get; set; }
         public int? SystemId { get; set; }
+        public int EnterpriseScheduleId { get; set; }
+        public bool SupportDateRange { get; set; }
     }
 
     public class EnterpriseSchedule

@@ -1,4 +1,5 @@
-using System;
+// Stand-in for the maker's Reliable.CrossCuttingUtilities string extensions.
+using System.Text;
 
 namespace Reliable.CrossCuttingUtilities.Extensions
 {
@@ -6,12 +7,17 @@ namespace Reliable.CrossCuttingUtilities.Extensions
     {
         public static int UTF8ByteCount(this string text)
         {
-            throw new NotImplementedException();
+            return Encoding.UTF8.GetByteCount(text);
         }
 
+        /// <summary>Cuts the text to the characters that fit in <paramref name="maxBytes"/> bytes of UTF-8.</summary>
         public static string UTF8LimitLength(this string text, int maxBytes)
         {
-            throw new NotImplementedException();
+            while (Encoding.UTF8.GetByteCount(text) > maxBytes)
+            {
+                text = text.Substring(0, text.Length - 1);
+            }
+            return text;
         }
     }
 }

@@ -12,14 +12,18 @@ using Reliable.WebView.Core.Legacy.EnterpriseSchedules.Manager;
 
 namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules
 {
+    /// <summary>The result of sending a schedule to its controller; the values are those of ScheduleManager.SaveTypes.</summary>
     public enum EnterpriseSchedulerStatusEnum
     {
-        Success,
-        HasErrors
+        HasErrors = 0,
+        Success = 1
     }
 
+    /// <summary>The task that cleans up one schedule of a clean-up process (Status 510 while it waits).</summary>
     public class EnterpriseScheduleResult
     {
+        public int Id { get; set; }
+        public string ProcessId { get; set; }
         public int SystemId { get; set; }
         public int Status { get; set; }
         public bool HasError { get; set; }
@@ -33,6 +37,7 @@ namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules
         public JObject Data { get; set; }
     }
 
+    /// <summary>A schedule queued for clean-up.</summary>
     public class ScheduleToCleanup
     {
         public int ScheduleId { get; set; }
@@ -49,210 +54,341 @@ namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules
 
     public static partial class EnterpriseSchedulerDBAccessor
     {
-        public static List<EnterpriseScheduleResult> GetEnterpriseSchedTasks(string text, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>The status a queued schedule has while it is being sent.</summary>
+        private const int PendingStatus = 202;
+
+        private static JsonTableFile Db => JsonTableFile.Database;
+
+        /// <summary>The tasks of a clean-up process; null for an unknown process.</summary>
+        public static List<EnterpriseScheduleResult> GetEnterpriseSchedTasks(string processId, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            var tasks = Db.Rows<EnterpriseScheduleResult>().Where(task => task.ProcessId == processId).ToList();
+            return tasks.Any() ? tasks : null;
         }
 
         public static List<int> GetAllEnterpriseScheduleIds(IEnterpriseScheduleLogService logService)
         {
-            return JsonTableFile.Database.Rows<EnterpriseSchedule>().Select(schedule => schedule.Id).ToList();
+            return Db.Rows<EnterpriseSchedule>().Select(schedule => schedule.Id).ToList();
         }
 
-        public static void ResetInvalidTimeValues(IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>Removes the time values whose time is no time of day.</summary>
+        public static void ResetInvalidTimeValues(IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            Db.Change<Events>(events => events.ForEach(row => row.EventTimeValues.RemoveAll(timeValue =>
+                !TimeSpan.TryParse(timeValue.Time, out var time) || time < TimeSpan.Zero || time.Days > 0)));
         }
 
-        public static void UpdateLastCleaned(int id, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        public static void UpdateLastCleaned(int entId, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            Db.Change<EnterpriseSchedule>(schedules => schedules.Where(row => row.Id == entId).ToList().ForEach(row => row.LastCleaned = DateTime.Now));
         }
 
-        public static void UpdateControllerIndex(IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>Numbers the events of each schedule again from 0, in their order.</summary>
+        public static void UpdateControllerIndex(IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            Db.Change<ScheduleEvent>(rows =>
+            {
+                foreach (var schedule in rows.GroupBy(row => row.ScheduleId))
+                {
+                    var index = 0;
+                    schedule.OrderBy(row => row.ControllerIndex).ThenBy(row => row.Id).ToList().ForEach(row => row.ControllerIndex = index++);
+                }
+            });
         }
 
-        public static void CleanUpEmptyEvents(IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>Deletes the events that no schedule holds any more.</summary>
+        public static void CleanUpEmptyEvents(IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            var held = Db.Rows<ScheduleEvent>().Select(row => row.EventId).ToList();
+            Db.Change<Events>(events => events.RemoveAll(row => !held.Contains(row.Id)));
         }
 
-        public static void CleanUpEmptyTimeEvents(IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>Deletes the time values that have no time.</summary>
+        public static void CleanUpEmptyTimeEvents(IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            Db.Change<Events>(events => events.ForEach(row => row.EventTimeValues.RemoveAll(timeValue => string.IsNullOrEmpty(timeValue.Time))));
         }
 
-        public static List<ScheduleToCleanup> PullSchedulesToCleanup(int id)
+        /// <summary>Takes the first 20 schedules queued for clean-up of an enterprise schedule out of the queue.</summary>
+        public static List<ScheduleToCleanup> PullSchedulesToCleanup(int entId)
         {
-            throw new NotImplementedException();
+            var pulled = new List<ScheduleToCleanup>();
+            if (Db.Rows<ScheduleToCleanup>().Any(row => row.EnterpriseScheduleId == entId))
+            {
+                Db.Change<ScheduleToCleanup>(rows =>
+                {
+                    pulled = rows.Where(row => row.EnterpriseScheduleId == entId).Take(20).ToList();
+                    rows.RemoveAll(pulled.Contains);
+                });
+            }
+            return pulled;
         }
 
-        public static List<int> GetNonPendingESQueueItems(int id, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>The queued schedules of an enterprise schedule that are not being sent.</summary>
+        public static List<int> GetNonPendingESQueueItems(int entId, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            return Db.Rows<EnterpriseScheduleQueue>().Where(item => item.EnterpriseScheduleId == entId && item.Status != PendingStatus)
+                .Select(item => item.ScheduleId).Distinct().ToList();
         }
 
         /// <summary>The schedule ids in the enterprise schedule queue, grouped by enterprise schedule id.</summary>
         public static IEnumerable<IGrouping<int, int>> GetAllScheduleQueueItemsGroupedByEnterpriseScheduleId()
         {
-            return JsonTableFile.Database.Rows<EnterpriseScheduleQueue>().GroupBy(item => item.EnterpriseScheduleId, item => item.ScheduleId).ToList();
+            return Db.Rows<EnterpriseScheduleQueue>().GroupBy(item => item.EnterpriseScheduleId, item => item.ScheduleId).ToList();
         }
 
-        public static List<CreateESSave> GetSchedulesInEnterprise(int id, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        public static List<CreateESSave> GetSchedulesInEnterprise(int entId, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            return Db.Rows<Schedule>().Where(row => row.EnterpriseScheduleId == entId).Select(row => new CreateESSave
+            {
+                ScheduleId = row.Id,
+                SystemId = row.SystemId ?? 0,
+                ScheduleMne = row.ScheduleBacnetMne,
+                Label = row.Label
+            }).ToList();
         }
 
-        public static void AddSchedulesToCleanup(int id, string text, int id2, List<CreateESSave> items, int? id3, string text2, bool flag, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        public static void AddSchedulesToCleanup(int entId, string processId, int daysOfDormancy, List<CreateESSave> schedules, int? userId, string ipAddress, bool isAutoCleanup, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            Db.Change<ScheduleToCleanup>(rows => rows.AddRange(schedules.Select(schedule => new ScheduleToCleanup
+            {
+                ScheduleId = schedule.ScheduleId,
+                SystemId = schedule.SystemId,
+                ScheduleMne = schedule.ScheduleMne,
+                EnterpriseScheduleId = entId,
+                ProcessId = processId,
+                TaskId = schedule.TaskId,
+                DaysOfDormancy = daysOfDormancy,
+                UserId = userId,
+                IpAddress = ipAddress,
+                IsAutoCleanup = isAutoCleanup
+            })));
         }
 
-        public static int GetSystemIdFromSchedId(int id)
+        public static int GetSystemIdFromSchedId(int scheduleId)
         {
-            throw new NotImplementedException();
+            return GetScheduleById(scheduleId).SystemId.Value;
         }
 
-        public static string GetScheduleMnemonicByScheduleId(int id)
+        public static string GetScheduleMnemonicByScheduleId(int scheduleId)
         {
-            throw new NotImplementedException();
+            return GetScheduleById(scheduleId).ScheduleBacnetMne;
         }
 
-        public static List<int> GetScheduleIdsOnDevice(int id, string text)
+        /// <summary>The schedules of a system whose mnemonic starts with the device's schedule prefix (e.g. "1SCHED").</summary>
+        public static List<int> GetScheduleIdsOnDevice(int systemId, string scheduleMnePrefix)
         {
-            throw new NotImplementedException();
+            return Db.Rows<Schedule>().Where(row => row.SystemId == systemId && row.ScheduleBacnetMne.StartsWith(scheduleMnePrefix)).Select(row => row.Id).ToList();
         }
 
-        public static List<CalendarsToDelete> GetCalendarsToDelete(int id)
+        public static List<CalendarsToDelete> GetCalendarsToDelete(int systemId)
         {
-            throw new NotImplementedException();
+            return Db.Rows<CalendarsToDelete>().Where(row => row.SystemId == systemId).ToList();
         }
 
-        public static void SetSchedulesPending(List<int> items, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        public static void SetSchedulesPending(List<int> scheduleIds, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            SetQueueStatus(scheduleIds, PendingStatus, 0, 0);
         }
 
-        public static List<int> GetSystemIdsForEnterpriseSchedule(int id)
+        public static List<int> GetSystemIdsForEnterpriseSchedule(int entId)
         {
-            throw new NotImplementedException();
+            return Db.Rows<Schedule>().Where(row => row.EnterpriseScheduleId == entId && row.SystemId != null).Select(row => row.SystemId.Value).Distinct().ToList();
         }
 
-        public static Schedule GetScheduleById(int id)
+        public static Schedule GetScheduleById(int scheduleId)
         {
-            throw new NotImplementedException();
+            return Db.Rows<Schedule>().First(row => row.Id == scheduleId);
         }
 
-        public static List<CalendarUpdateOperation> PullCalendarsToUpdate(int id)
+        /// <summary>Takes the calendars of an enterprise schedule waiting to be written out of the table.</summary>
+        public static List<CalendarUpdateOperation> PullCalendarsToUpdate(int entId)
         {
-            throw new NotImplementedException();
+            var pulled = new List<CalendarUpdateOperation>();
+            if (Db.Rows<CalendarUpdateOperation>().Any(row => row.EnterpriseScheduleId == entId))
+            {
+                Db.Change<CalendarUpdateOperation>(rows =>
+                {
+                    pulled = rows.Where(row => row.EnterpriseScheduleId == entId).ToList();
+                    rows.RemoveAll(pulled.Contains);
+                });
+            }
+            return pulled;
         }
 
-        public static void AssignCalendarMnemonics(string text, List<ScheduleEvent> items, int id, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        public static void AssignCalendarMnemonics(string calendarMne, List<ScheduleEvent> scheduleEvents, int deviceInstance, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            var ids = scheduleEvents.Select(row => row.Id).ToList();
+            Db.Change<ScheduleEvent>(rows => rows.Where(row => ids.Contains(row.Id)).ToList().ForEach(row => row.CalendarMne = calendarMne));
         }
 
-        public static List<ScheduleEvent> GetCalendarEventsToCreateForSchedules(List<int> items, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>The schedule events that need a calendar object and have none, oldest first; they are marked as processing.</summary>
+        public static List<ScheduleEvent> GetCalendarEventsToCreateForSchedules(List<int> scheduleIds, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            var events = CalendarEvents(scheduleIds).Where(pair => string.IsNullOrEmpty(pair.Item1.CalendarMne) && !pair.Item1.Processing
+                && (pair.Item2.EndDate == null || pair.Item2.EndDate >= DateTime.Today)).OrderBy(pair => pair.Item2.StartDate).Select(pair => pair.Item1).ToList();
+            var ids = events.Select(row => row.Id).ToList();
+            Db.Change<ScheduleEvent>(rows => rows.Where(row => ids.Contains(row.Id)).ToList().ForEach(row => row.Processing = true));
+            return events;
         }
 
-        public static List<ScheduleEvent> GetCalendarEventsCreatedForSchedules(List<int> items, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>The schedule events whose calendar object was created.</summary>
+        public static List<ScheduleEvent> GetCalendarEventsCreatedForSchedules(List<int> scheduleIds, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            return CalendarEvents(scheduleIds).Select(pair => pair.Item1).Where(row => HasCalendar(row.CalendarMne)).ToList();
         }
 
-        public static void UpdateValidateSchedule(int id, EnterpriseScheduleResult enterpriseScheduleResult)
+        /// <summary>Records the result of a clean-up task.</summary>
+        public static void UpdateValidateSchedule(int taskId, EnterpriseScheduleResult result)
         {
-            throw new NotImplementedException();
+            Db.Change<EnterpriseScheduleResult>(rows => rows.Where(row => row.Id == taskId).ToList().ForEach(row =>
+            {
+                row.SystemId = result.SystemId;
+                row.Status = result.Status;
+                row.HasError = result.HasError;
+                row.Error = result.Error;
+                row.Data = result.Data;
+            }));
         }
 
-        public static List<Events> GetEventsForSchedule(int id)
+        /// <summary>The events of a schedule, in the order of their controller index.</summary>
+        public static List<Events> GetEventsForSchedule(int scheduleId)
         {
-            throw new NotImplementedException();
+            var events = Db.Rows<Events>();
+            return Db.Rows<ScheduleEvent>().Where(row => row.ScheduleId == scheduleId).OrderBy(row => row.ControllerIndex).ThenBy(row => row.Id)
+                .Select(row => events.FirstOrDefault(singleEvent => singleEvent.Id == row.EventId)).Where(singleEvent => singleEvent != null).ToList();
         }
 
-        public static void DeleteCalendarForScheduleEvent(int id, int id2, int id3, StringBuilder stringBuilder)
+        /// <summary>Queues the calendar object of a schedule event for deletion.</summary>
+        public static void DeleteCalendarForScheduleEvent(int systemId, int eventId, int scheduleId, StringBuilder logDetails)
         {
-            throw new NotImplementedException();
+            var calendarMne = GetScheduleEvent(eventId, scheduleId, null)?.CalendarMne;
+            if (HasCalendar(calendarMne))
+            {
+                Db.Insert(new CalendarsToDelete { CalendarMnemonic = calendarMne, SystemId = systemId });
+                logDetails?.AppendLine($"Calendar {calendarMne} waits to be deleted.");
+            }
         }
 
-        public static void DeleteEvent(int id, int id2, StringBuilder stringBuilder)
+        /// <summary>Takes an event off a schedule, with its calendar entries; the event goes when no schedule holds it.</summary>
+        public static void DeleteEvent(int scheduleId, int eventId, StringBuilder logDetails)
         {
-            throw new NotImplementedException();
+            var scheduleEvent = GetScheduleEvent(eventId, scheduleId, null);
+            Db.Change<Calendar>(rows => rows.RemoveAll(row => row.ScheduleEventId == scheduleEvent?.Id));
+            Db.Change<ScheduleEvent>(rows => rows.RemoveAll(row => row.Id == scheduleEvent?.Id));
+            if (Db.Rows<ScheduleEvent>().All(row => row.EventId != eventId))
+            {
+                Db.Change<Events>(rows => rows.RemoveAll(row => row.Id == eventId));
+            }
+            logDetails?.AppendLine($"Event {eventId} was deleted from schedule {scheduleId}.");
         }
 
-        public static void DeleteScheduleReportIfNotRun(int id, int id2, StringBuilder stringBuilder)
+        /// <summary>Deletes the reports of a deleted event that have no time entries yet.</summary>
+        public static void DeleteScheduleReportIfNotRun(int scheduleId, int eventId, StringBuilder logDetails)
         {
-            throw new NotImplementedException();
+            if (Db.Rows<Events>().All(row => row.Id != eventId))
+            {
+                var run = Db.Rows<ScheduleReportTimeEntry>().Select(entry => entry.ScheduleReportId).ToList();
+                Db.Change<ScheduleReport>(rows => rows.RemoveAll(row => row.EventId == eventId && !run.Contains(row.Id)));
+            }
         }
 
-        public static void RemoveDeletedCalendars(List<CalendarsToDelete> items)
+        public static void RemoveDeletedCalendars(List<CalendarsToDelete> calendars)
         {
-            throw new NotImplementedException();
+            Db.Change<CalendarsToDelete>(rows => rows.RemoveAll(row => calendars.Any(calendar => calendar.SystemId == row.SystemId && calendar.CalendarMnemonic == row.CalendarMnemonic)));
         }
 
-        public static bool ScheduleHasOldTerminatingRepeats(int id)
+        /// <summary>Whether the schedule has events repeating over a date range that still use a calendar object.</summary>
+        public static bool ScheduleHasOldTerminatingRepeats(int scheduleId)
         {
-            throw new NotImplementedException();
+            return CalendarEvents(new List<int> { scheduleId }, true).Any(pair => HasCalendar(pair.Item1.CalendarMne));
         }
 
-        public static void SetEnterpriseScheduleQueueStatus(int id, int id2, int id3 = 0, int id4 = 0, StringBuilder stringBuilder = null)
+        public static void SetEnterpriseScheduleQueueStatus(int scheduleId, int status, int errorClass = 0, int errorReason = 0, StringBuilder logDetails = null)
         {
-            throw new NotImplementedException();
+            SetQueueStatus(new List<int> { scheduleId }, status, errorClass, errorReason);
+            logDetails?.AppendLine($"Enterprise schedule queue status of schedule {scheduleId} set to {status}.");
         }
 
-        public static void DeleteEnterpriseScheduleQueueEntry(int id, StringBuilder stringBuilder)
+        public static void DeleteEnterpriseScheduleQueueEntry(int scheduleId, StringBuilder logDetails)
         {
-            throw new NotImplementedException();
+            Db.Change<EnterpriseScheduleQueue>(rows => rows.RemoveAll(row => row.ScheduleId == scheduleId));
+            logDetails?.AppendLine($"Schedule {scheduleId} was removed from the enterprise schedule queue.");
         }
 
-        public static void NullCalendarsTerminatingRepeats(int id, int id2, StringBuilder stringBuilder)
+        /// <summary>Stops the schedule's events repeating over a date range from using calendar objects, which are queued for deletion.</summary>
+        public static void NullCalendarsTerminatingRepeats(int scheduleId, int systemId, StringBuilder logDetails)
         {
-            throw new NotImplementedException();
+            var ids = CalendarEvents(new List<int> { scheduleId }, true).Select(pair => pair.Item1).Where(row => HasCalendar(row.CalendarMne)).ToList();
+            ids.Select(row => row.CalendarMne).Distinct().ToList().ForEach(mne => Db.Insert(new CalendarsToDelete { CalendarMnemonic = mne, SystemId = systemId }));
+            Db.Change<ScheduleEvent>(rows => rows.Where(row => ids.Any(old => old.Id == row.Id)).ToList().ForEach(row => row.CalendarMne = null));
         }
 
-        public static ScheduleEvent GetScheduleEvent(int id, int id2, StringBuilder stringBuilder)
+        public static ScheduleEvent GetScheduleEvent(int eventId, int scheduleId, StringBuilder logDetails)
         {
-            throw new NotImplementedException();
+            return Db.Rows<ScheduleEvent>().FirstOrDefault(row => row.EventId == eventId && row.ScheduleId == scheduleId);
         }
 
-        public static List<Calendar> GetCalendars(int id)
+        public static List<Calendar> GetCalendars(int scheduleEventId)
         {
-            throw new NotImplementedException();
+            return Db.Rows<Calendar>().Where(row => row.ScheduleEventId == scheduleEventId).ToList();
         }
 
-        public static List<Calendar> GetNonProcessingCalendars(int id)
+        /// <summary>The calendar entries of a schedule event whose calendar object is not being created.</summary>
+        public static List<Calendar> GetNonProcessingCalendars(int scheduleEventId)
         {
-            throw new NotImplementedException();
+            var processing = Db.Rows<ScheduleEvent>().Any(row => row.Id == scheduleEventId && row.Processing);
+            return processing ? new List<Calendar>() : GetCalendars(scheduleEventId);
         }
 
-        public static bool GetScheduleDateRangeSupport(int id)
+        public static bool GetScheduleDateRangeSupport(int scheduleId)
         {
-            throw new NotImplementedException();
+            return GetScheduleById(scheduleId).SupportDateRange;
         }
 
-        public static void SetScheduleToPending(int id, StringBuilder stringBuilder)
+        public static void SetScheduleToPending(int scheduleId, StringBuilder logDetails)
         {
-            throw new NotImplementedException();
+            SetQueueStatus(new List<int> { scheduleId }, PendingStatus, 0, 0);
         }
 
-        public static void AddCalendarToUpdate(CalendarUpdateOperation calendarUpdateOperation, StringBuilder stringBuilder)
+        public static void AddCalendarToUpdate(CalendarUpdateOperation calendar, StringBuilder logDetails)
         {
-            throw new NotImplementedException();
+            Db.Insert(calendar);
         }
 
-        public static int GetEnterpriseScheduleDataType(int id)
+        public static int GetEnterpriseScheduleDataType(int entId)
         {
-            throw new NotImplementedException();
+            return GetEnterpriseScheduleById(entId).DataType ?? 0;
         }
 
-        public static EnterpriseSchedule GetEnterpriseScheduleById(int id)
+        public static EnterpriseSchedule GetEnterpriseScheduleById(int entId)
         {
-            throw new NotImplementedException();
+            return Db.Rows<EnterpriseSchedule>().First(row => row.Id == entId);
+        }
+
+        private static bool HasCalendar(string calendarMne)
+        {
+            return !string.IsNullOrEmpty(calendarMne) && calendarMne != "Processing";
+        }
+
+        /// <summary>The schedule events (with their events) of the schedules that repeat over a date range, of schedules
+        /// that write them with calendar objects (or, with <paramref name="dateRangeSupport"/>, of those that no longer need to).</summary>
+        private static List<Tuple<ScheduleEvent, Events>> CalendarEvents(List<int> scheduleIds, bool dateRangeSupport = false)
+        {
+            var schedules = Db.Rows<Schedule>().Where(row => scheduleIds.Contains(row.Id) && row.SupportDateRange == dateRangeSupport).Select(row => row.Id).ToList();
+            var events = Db.Rows<Events>().Where(row => row.EventType == (int)CEventTypes.DateRanges).ToList();
+            return Db.Rows<ScheduleEvent>().Where(row => schedules.Contains(row.ScheduleId))
+                .Select(row => Tuple.Create(row, events.FirstOrDefault(singleEvent => singleEvent.Id == row.EventId))).Where(pair => pair.Item2 != null).ToList();
+        }
+
+        private static void SetQueueStatus(List<int> scheduleIds, int status, int errorClass, int errorReason)
+        {
+            Db.Change<EnterpriseScheduleQueue>(rows => rows.Where(row => scheduleIds.Contains(row.ScheduleId)).ToList().ForEach(row =>
+            {
+                row.Status = status;
+                row.ErrorClass = errorClass;
+                row.ErrorReason = errorReason;
+            }));
         }
     }
 }

@@ -1,10 +1,12 @@
 // Stand-in for the maker's Reliable.WebView.Core.Legacy data access over the JSON stand-in database.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Models;
 using RCWebViewDBLibrary.Models.Enterprise_Schedule_Utilities;
+using Reliable.WebView.Core.Legacy.EnterpriseSchedules;
 using Reliable.WebView.Core.Legacy.EnterpriseSchedules.Logging;
 
 namespace Reliable.WebView.Core.Legacy
@@ -16,14 +18,17 @@ namespace Reliable.WebView.Core.Legacy
             GeneralDBAccessor.InsertException(exception);
         }
 
-        public static EnterpriseSchedule GetEnterpriseSchedule(int id)
+        public static EnterpriseSchedule GetEnterpriseSchedule(int entId)
         {
-            throw new NotImplementedException();
+            return JsonTableFile.Database.Rows<EnterpriseSchedule>().FirstOrDefault(row => row.Id == entId);
         }
 
-        public static bool DeleteAsyncStatus(string text, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>Deletes the status of a clean-up process (it completed or was aborted); false when it was gone already.</summary>
+        public static bool DeleteAsyncStatus(string processId, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            var deleted = 0;
+            JsonTableFile.Database.Change<AsyncStatus>(statuses => deleted = statuses.RemoveAll(status => status.ProcessId == processId));
+            return deleted > 0;
         }
 
         /// <summary>Marks every schedule event as no longer being processed.</summary>
@@ -32,14 +37,31 @@ namespace Reliable.WebView.Core.Legacy
             JsonTableFile.Database.Change<ScheduleEvent>(events => events.ForEach(scheduleEvent => scheduleEvent.Processing = false));
         }
 
-        public static void CreateAsynStatus(ref List<CreateESSave> items, string text, int? id, string text2, string text3, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>Records a clean-up process and a waiting task for each of its schedules (the TaskId of each).</summary>
+        public static void CreateAsynStatus(ref List<CreateESSave> schedules, string processId, int? userId, string ipAddress, string changeReason, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            JsonTableFile.Database.Insert(new AsyncStatus { ProcessId = processId, UserId = userId, IpAddress = ipAddress, ChangeReason = changeReason });
+            foreach (var schedule in schedules)
+            {
+                schedule.TaskId = JsonTableFile.Database.Insert(new EnterpriseScheduleResult
+                {
+                    ProcessId = processId,
+                    SystemId = schedule.SystemId,
+                    ScheduleMne = schedule.ScheduleMne,
+                    Label = schedule.Label,
+                    Status = 510,
+                    UserId = userId,
+                    IpAddress = ipAddress,
+                    ChangeReason = changeReason
+                });
+            }
         }
 
-        public static void UpdateRemoveProcessingScheduleEvents(IEnumerable<ScheduleEvent> items, IEnterpriseScheduleLogService enterpriseScheduleLogService)
+        /// <summary>Marks schedule events as no longer being processed.</summary>
+        public static void UpdateRemoveProcessingScheduleEvents(IEnumerable<ScheduleEvent> scheduleEvents, IEnterpriseScheduleLogService logService)
         {
-            throw new NotImplementedException();
+            var ids = scheduleEvents.Select(scheduleEvent => scheduleEvent.Id).ToList();
+            JsonTableFile.Database.Change<ScheduleEvent>(rows => rows.Where(row => ids.Contains(row.Id)).ToList().ForEach(row => row.Processing = false));
         }
     }
 }
