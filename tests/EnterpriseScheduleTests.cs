@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using DaldaTo;
 using MelriTia.ES_Interface;
@@ -35,6 +36,14 @@ namespace MelriTia.Tests
             'Calendar': [ { 'ScheduleEventId': 4, 'EventType': 1, 'DateYear': 255, 'DateMonth': 255, 'DateDOM': 255, 'DateDOW': 255 },
                           { 'ScheduleEventId': 8, 'EventType': 1, 'DateYear': 255, 'DateMonth': 255, 'DateDOM': 255, 'DateDOW': 255 } ],
             'EnterpriseScheduleQueue': [ { 'EnterpriseScheduleId': 1, 'ScheduleId': 1 }, { 'EnterpriseScheduleId': 1, 'ScheduleId': 2 } ] }";
+
+        /// <summary>The same with an event of schedule 1 that ended in 2020 (5), reported on by a report not run yet.</summary>
+        private static readonly string CleanupDatabase = Database
+            .Replace("'Id': 2, 'ScheduleBacnetMne'", "'Id': 2, 'Label': 'Office', 'ScheduleBacnetMne'")
+            .Replace("'EnterpriseScheduleQueue': [ { 'EnterpriseScheduleId': 1, 'ScheduleId': 1 }, { 'EnterpriseScheduleId': 1, 'ScheduleId': 2 } ]",
+                "'ScheduleReport': [ { 'Id': 1, 'EventId': 5 } ]")
+            .Replace("'Events': [", "'Events': [ { 'Id': 5, 'Label': 'Audit', 'EventType': 1, 'DateYear': 120, 'DateMonth': 3, 'DateDOM': 2, 'DateDOW': 255 },")
+            .Replace("'ScheduleEvent': [", "'ScheduleEvent': [ { 'Id': 9, 'EventId': 5, 'ScheduleId': 1 },");
 
         private const string Controllers = @"{
             'BACnetDevices': [ { 'SystemId': 1, 'Instance': 1, 'DeviceType': 8 }, { 'SystemId': 1, 'Instance': 2, 'DeviceType': 29 } ],
@@ -134,6 +143,156 @@ namespace MelriTia.Tests
                 Assert.Empty(Rows("BACnetCalendars", true));
                 Assert.Empty(Rows("CalendarsToDelete"));
                 Assert.Empty(Rows("AuditLogEntry"));
+            }
+        }
+
+        [Fact]
+        public void OnlySchedulesThatDifferFromTheDatabaseAreWritten()
+        {
+            using (new TestFiles(Database, Controllers))
+            {
+                var utilities = new ESUtilities();
+                utilities.SaveEventsToController(new List<int> { 1, 2 }, 1);
+                WaitFor(() => Rows("AuditLogEntry").Any());
+
+                JsonTableFile.Database.Insert(new EnterpriseScheduleQueue { EnterpriseScheduleId = 1, ScheduleId = 1 });
+                utilities.SaveEventsToController(new List<int> { 1 }, 1);
+                WaitFor(() => !Rows("EnterpriseScheduleQueue").Any());
+                Thread.Sleep(500);
+                Assert.Single(Rows("AuditLogEntry"));
+
+                JsonTableFile.Database.Change<Events>(events => events[2].EventTimeValues[0].Time = "01:30:00");
+                utilities.SaveEventsToController(new List<int> { 1 }, 1);
+                WaitFor(() => Rows("AuditLogEntry").Count == 2);
+                Assert.Equal(30, (int)Schedule("1SCHED1")["EnhancedSpecialEvents"][0]["TimeValues"][0]["Time"]["minute"]);
+            }
+        }
+
+        [Fact]
+        public void CleanupEntScheduleDeletesTheOldEventsAndWritesTheSchedules()
+        {
+            using (new TestFiles(CleanupDatabase, Controllers))
+            {
+                var manager = new ScheduledCleanupManager(new FakeEnterpriseScheduleLogService());
+                try
+                {
+                    var utilities = new ESUtilities();
+                    var processId = utilities.CleanupEntSchedule(1, 7, 5, "10.0.0.9", "tidy");
+                    Assert.StartsWith("(1)-", processId);
+                    WaitFor(() => utilities.CleanupStatus(processId).error == "success");
+
+                    var status = utilities.CleanupStatus(processId);
+                    Assert.Equal(new[] { 2, 2 }, new[] { status.completeSchedules, status.totalSchedules });
+                    Assert.Equal(new[] { 1, 2, 3, 4 }, Rows("Events").Select(row => (int)row["Id"]));
+                    Assert.Empty(Rows("ScheduleReport"));
+                    Assert.Equal(new[] { "#Holiday" }, Schedule("1SCHED1")["EnhancedSpecialEvents"].Select(special => (string)special["Label"]));
+                    Assert.Equal(10, (int)Schedule("2SCHED1")["SpecialEvents"].Single()["EventPriority"]);
+                    var audit = Rows("AuditLogEntry").Single();
+                    Assert.Equal(new[] { "Enterprise schedule manual clean-up", "5" }, new[] { (string)audit["Action"], (string)audit["UserId"] });
+                }
+                finally
+                {
+                    manager.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void EnterpriseSchedulesDueForCleanUpAreCleanedAutomatically()
+        {
+            var due = DateTime.Now.AddMinutes(-1).ToString("HH:mm:00");
+            using (new TestFiles(CleanupDatabase.Replace("'DataType': 1", "'DataType': 1, 'CleanupEnabled': true, 'CleanupTime': '" + due + "'"), Controllers))
+            {
+                var manager = new ScheduledCleanupManager(new FakeEnterpriseScheduleLogService());
+                try
+                {
+                    manager.OnTimer(null, null);
+                    WaitFor(() => Rows("AuditLogEntry").Any());
+                    manager.OnTimer(null, null);
+
+                    Assert.NotNull(JsonTableFile.Database.Rows<EnterpriseSchedule>().Single().LastCleaned);
+                    Assert.DoesNotContain(Rows("Events"), row => (int)row["Id"] == 5);
+                    Assert.Equal("Enterprise schedule automatic clean-up", (string)Rows("AuditLogEntry").Single()["Action"]);
+                    Assert.Equal(new[] { 0, 1, 2, 3 }, Rows("ScheduleEvent").Where(row => (int)row["ScheduleId"] == 1).Select(row => (int)row["ControllerIndex"]));
+                }
+                finally
+                {
+                    manager.Close();
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("'EventType': 0, 'WeeklyDay': 1", 7, false)]
+        [InlineData("'EventType': 0, 'WeeklyDay': 1", -1, true)]
+        [InlineData("'EventType': 1, 'DateYear': 120, 'DateMonth': 5, 'DateDOM': 4, 'DateDOW': 255", 7, true)]
+        [InlineData("'EventType': 1, 'DateYear': 255, 'DateMonth': 5, 'DateDOM': 4, 'DateDOW': 255", 7, false)]
+        [InlineData("'EventType': 2, 'DateRangeStartYear': 120, 'DateRangeStartMonth': 1, 'DateRangeStartDOM': 1, 'DateRangeStartDOW': 255, 'DateRangeEndYear': 120, 'DateRangeEndMonth': 2, 'DateRangeEndDOM': 1, 'DateRangeEndDOW': 255", 7, true)]
+        [InlineData("'EventType': 3, 'StartDate': '2020-01-01', 'EndDate': '2020-02-01'", 7, true)]
+        [InlineData("'EventType': 3, 'StartDate': '2020-01-01', 'EndDate': '2099-02-01'", 7, false)]
+        [InlineData("'EventType': 4, 'WeekNDayDOW': 1, 'WeekNDayMonth': 255, 'WeekNDayWOM': 255", 7, false)]
+        public void ClearEventsDeletesTheEventsOutOfTheViewFromTodayLessTheDaysOfDormancy(string pattern, int daysOfDormancy, bool deleted)
+        {
+            var database = "{ 'AsyncStatus': [ { 'ProcessId': 'p' } ], 'Events': [ { 'Id': 1, " + pattern + " } ], "
+                + "'ScheduleEvent': [ { 'Id': 1, 'EventId': 1, 'ScheduleId': 1, 'CalendarMne': '1CAL7' } ] }";
+            using (new TestFiles(database))
+            {
+                string error = null, description = null;
+                Assert.True(new ScheduleManager(1, 1, 1, "1SCHED1").ClearEvents(daysOfDormancy, ref error, ref description, "p", new StringBuilder()));
+
+                Assert.Equal(deleted, !Rows("Events").Any());
+                Assert.Equal(deleted && pattern.Contains("'EventType': 3"), Rows("CalendarsToDelete").Any());
+            }
+        }
+
+        [Fact]
+        public void AnAbortedCleanUpStopsTheTasksNotYetDone()
+        {
+            using (new TestFiles(CleanupDatabase, Controllers))
+            {
+                var utilities = new ESUtilities();
+                var processId = utilities.CleanupEntSchedule(1, 7);
+                Assert.Equal("incomplete", utilities.CleanupStatus(processId, 1).error);
+
+                var manager = new ScheduledCleanupManager(new FakeEnterpriseScheduleLogService());
+                try
+                {
+                    WaitFor(() => utilities.CleanupStatus(processId).completeSchedules == 2);
+                    Assert.Equal("error", utilities.CleanupStatus(processId).error);
+                    Assert.Contains(Rows("Events"), row => (int)row["Id"] == 5);
+                    Assert.DoesNotContain(Rows("AuditLogEntry"), row => ((string)row["Action"]).StartsWith("Enterprise schedule"));
+                }
+                finally
+                {
+                    manager.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void ACleanUpOfAScheduleTheControllerLacksEndsInError()
+        {
+            using (new TestFiles(CleanupDatabase, Controllers.Replace("'2SCHED1'", "'2SCHED9'")))
+            {
+                var manager = new ScheduledCleanupManager(new FakeEnterpriseScheduleLogService());
+                try
+                {
+                    var utilities = new ESUtilities();
+                    var processId = utilities.CleanupEntSchedule(1, 7);
+                    WaitFor(() => utilities.CleanupStatus(processId).completeSchedules == 2);
+
+                    var status = utilities.CleanupStatus(processId);
+                    Assert.Equal("error", status.error);
+                    var error = status.errors.Single();
+                    Assert.Equal(new[] { "2SCHED1", "Office" }, new[] { error.scheduleMne, error.block });
+                    Assert.Contains("\"reason\":31", error.error);
+                    Assert.Contains(Rows("AuditLogEntry"), row => (string)row["Details"] == "Enterprise schedule 1 was cleaned up with errors. Reason: ");
+                    Assert.DoesNotContain(Rows("Events"), row => (int)row["Id"] == 5);
+                }
+                finally
+                {
+                    manager.Close();
+                }
             }
         }
 
