@@ -1,4 +1,4 @@
-// Stand-in for the maker's RCWebViewDBLibrary models: rows of the JSON stand-in database and the BACnet value classes.
+// Stand-in for the maker's RCWebViewDBLibrary models: the BACnet value classes of enterprise schedules.
 using System;
 using System.Collections.Generic;
 using System.Linq;

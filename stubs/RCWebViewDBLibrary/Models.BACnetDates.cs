@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using DaldaTo;
-using Newtonsoft.Json.Linq;
 
 namespace RCWebViewDBLibrary.Models
 {
@@ -127,8 +126,7 @@ namespace RCWebViewDBLibrary.Models
             if (!rangeOnly)
             {
                 var scheduleEventIds = JsonTableFile.Database.Rows<ScheduleEvent>().Where(scheduleEvent => scheduleEvent.EventId == events.Id).Select(scheduleEvent => scheduleEvent.Id).ToList();
-                calendars = JsonTableFile.Database.Rows<JObject>("Calendar").Where(row => scheduleEventIds.Contains((int?)row["ScheduleEventId"] ?? 0))
-                    .Select(row => row.ToObject<Calendar>()).ToList();
+                calendars = JsonTableFile.Database.Rows<Calendar>().Where(row => scheduleEventIds.Contains(row.ScheduleEventId)).ToList();
             }
         }
 

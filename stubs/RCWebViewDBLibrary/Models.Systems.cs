@@ -1,4 +1,4 @@
-// Stand-in for the maker's RCWebViewDBLibrary models: rows of the JSON stand-in database and the BACnet value classes.
+// Stand-in for the maker's RCWebViewDBLibrary models: systems, devices, users, backup preferences and service settings rows of the JSON stand-in database.
 using System;
 using Reliable.WebView.Core.Legacy.SystemTree;
 

@@ -1,4 +1,4 @@
-// Stand-in for the maker's RCWebViewDBLibrary models: rows of the JSON stand-in database and the BACnet value classes.
+// Stand-in for the maker's RCWebViewDBLibrary models: the enterprise schedule rows of the JSON stand-in database and its data context.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the maker's Reliable.CrossCuttingServices.Logging library: log writers, code locations
-// and a BugSplat crash reporter that keeps its settings and sends nothing over the network.
+// and a BugSplat crash reporter that reports nowhere.
 using System.Diagnostics;
 
 namespace Reliable.CrossCuttingServices.Logging
