@@ -5,7 +5,7 @@ namespace Reliable.BusinessDomains.ExceptionLogging
 {
     public interface IExceptionLogDataAccessor
     {
-        void InsertException(DateTime date, string message, string exception);
+        void InsertException(Exception exception);
     }
 
     /// <summary>Logs an exception as a row of the exception log.</summary>
@@ -20,7 +20,7 @@ namespace Reliable.BusinessDomains.ExceptionLogging
 
         public void Log(Exception exception)
         {
-            exceptionLogDataAccessor.InsertException(DateTime.Now, exception.Message, exception.ToString());
+            exceptionLogDataAccessor.InsertException(exception);
         }
     }
 }

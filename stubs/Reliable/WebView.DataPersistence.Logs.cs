@@ -1,6 +1,5 @@
 // Stand-in for the maker's Reliable.WebView.DataPersistence.Logs library: the ExceptionLog table of the JSON stand-in database.
 using System;
-using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Database_Accessors;
 using Reliable.BusinessDomains.ExceptionLogging;
 
@@ -18,12 +17,12 @@ namespace Reliable.WebView.DataPersistence.Logs
         }
     }
 
-    /// <summary>Adds rows to the ExceptionLog table (as GeneralDBAccessor.InsertException does).</summary>
+    /// <summary>Adds rows to the ExceptionLog table.</summary>
     public class ExceptionLogAccessor : IExceptionLogDataAccessor
     {
-        public void InsertException(DateTime date, string message, string exception)
+        public void InsertException(Exception exception)
         {
-            JsonTableFile.Database.Insert(new { Date = date, Message = message, Exception = exception }, "ExceptionLog");
+            GeneralDBAccessor.InsertException(exception);
         }
     }
 }
