@@ -83,7 +83,7 @@ namespace RCWebViewDBLibrary.Models
             logDetails.AppendLine(string.Format("Date Range : {0:yyyy-MM-dd} to {1:yyyy-MM-dd}", startDate, endDate));
         }
 
-        public RC_BACNET_DATERANGE DateRange { get; set; }
+        public RC_BACNET_DATERANGE DateRange { get; }
 
         /// <summary>The last day of the range on or before the reference.</summary>
         public DateTime? GetLastStartDateFrom(DateTime reference)

@@ -2,11 +2,10 @@
 
 namespace Reliable.BusinessDomains.Systems
 {
-    /// <summary>One system's settings for the jobs run on it: its id, site and folders (from its Systems row).</summary>
+    /// <summary>One system's settings for the jobs run on it: its id and folders (from its Systems row).</summary>
     public class SystemJobConfiguration
     {
         public int SystemId { get; set; }
-        public int SiteId { get; set; }
         public string ImagesPath { get; set; }
         public string DescriptorsPath { get; set; }
         public string PointsReportsPath { get; set; }

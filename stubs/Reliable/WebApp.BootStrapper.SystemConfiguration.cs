@@ -23,7 +23,6 @@ namespace Reliable.WebApp.BootStrapper.SystemConfiguration
             return new SystemJobConfiguration
             {
                 SystemId = system.Id,
-                SiteId = system.SiteId,
                 ImagesPath = system.ImagesPath,
                 DescriptorsPath = system.DescriptorsPath,
                 PointsReportsPath = system.PointsReportsPath,
