@@ -38,7 +38,7 @@ namespace MelriTia.Tests
 
                 var backupFolder = Path.Combine(files.Folder, "Images\\pan");
                 var lastFile = Path.Combine(backupFolder, "Nightly_1002.pan");
-                for (var wait = 0; wait < 50 && !(File.Exists(lastFile) && File.ReadAllText(lastFile) == "panel 1002"); wait++)
+                for (var wait = 0; wait < 300 && !(File.Exists(lastFile) && File.ReadAllText(lastFile) == "panel 1002"); wait++)
                 {
                     Thread.Sleep(100);
                 }

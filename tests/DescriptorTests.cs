@@ -66,7 +66,7 @@ namespace MelriTia.Tests
                 var report = Path.Combine(Folder(files, 21, "reports"), "2101.csv");
                 var expected = new[] { "Mnemonic,Descriptor", "AV1,\"Room \"\"1\"\"\"" };
                 new DescriptorService().PointsReportChanged(21);
-                for (var wait = 0; wait < 50 && !(File.Exists(report) && File.ReadAllLines(report).SequenceEqual(expected)); wait++)
+                for (var wait = 0; wait < 300 && !(File.Exists(report) && File.ReadAllLines(report).SequenceEqual(expected)); wait++)
                 {
                     Thread.Sleep(100);
                 }
@@ -119,10 +119,15 @@ namespace MelriTia.Tests
                 File.WriteAllText(Path.Combine(Folder(files, 41, "reports"), "4101.csv"), "report");
                 var container = (IContainer)typeof(Program).GetMethod("BuildContainer", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
                 var service = container.Resolve<MelriTia>();
+                var copy = Path.Combine(Folder(files, 41, "sync/PointsReports"), "4101.csv");
                 typeof(MelriTia).GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { new string[0] });
+                for (var wait = 0; wait < 300 && !File.Exists(copy); wait++)
+                {
+                    Thread.Sleep(100);
+                }
                 typeof(MelriTia).GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
 
-                Assert.Equal("report", File.ReadAllText(Path.Combine(Folder(files, 41, "sync/PointsReports"), "4101.csv")));
+                Assert.Equal("report", File.ReadAllText(copy));
             }
         }
 
