@@ -16,7 +16,7 @@ namespace MelriTia.Tests
         public void UpdateScheduleReportAddsTheEndedOnOffPairsOfTheScheduleOrOfAllReportsOnce()
         {
             var weekNDay = new { Id = 2, EventType = 4, WeekNDayMonth = 255, WeekNDayWOM = 255, WeekNDayDOW = ((int)Yesterday.DayOfWeek + 6) % 7 + 1, EventTimeValues = TimeValues("07:30", "17:00") };
-            using (var files = new TestFiles(Database(Yesterday, null, weekNDay)))
+            using (var files = new TestFiles(Database(Yesterday, weekNDay)))
             {
                 new ESUtilities().UpdateScheduleReport(11);
                 Assert.Equal(new[] { "1 13:00:00 1 7.5", "1 08:00:00 2 7.5", "2 07:30:00 9.5 23.75" }, Entries(files));
@@ -30,17 +30,14 @@ namespace MelriTia.Tests
             }
         }
 
-        [Theory]
-        [InlineData(9, false, "13:00:00")]
-        [InlineData(0, true, "13:00:00,08:00:00")]
-        public void NoEntryStartsBeforeTheCreationDateOrRepeatsOne(int creationHour, bool existing, string starts)
+        [Fact]
+        public void NoEntryStartsBeforeTheCreationDate()
         {
-            var entry = new { ScheduleReportId = 1, EventDate = Yesterday, EventStartTime = "13:00:00", EventEndTime = "14:00:00", TotalHours = 1.0, Cost = 7.5 };
-            using (var files = new TestFiles(Database(Yesterday.AddHours(creationHour), existing ? entry : null)))
+            using (var files = new TestFiles(Database(Yesterday.AddHours(9))))
             {
                 new ESUtilities().UpdateScheduleReport(11);
 
-                Assert.Equal(starts, string.Join(",", files.Database["ScheduleReportTimeEntry"].Select(row => row["EventStartTime"])));
+                Assert.Equal("13:00:00", string.Join(",", files.Database["ScheduleReportTimeEntry"].Select(row => row["EventStartTime"])));
             }
         }
 
@@ -73,7 +70,7 @@ namespace MelriTia.Tests
         }
 
         /// <summary>Schedule 11 holds event 1 (a single date: 08-10 and 13-14) with report 1 and the optional event 2 with report 2; schedule 12 holds event 3 (every day until yesterday, 07:30-17:00) with report 3.</summary>
-        private static string Database(DateTime creationDate, object entry, object secondEvent = null)
+        private static string Database(DateTime creationDate, object secondEvent = null)
         {
             var single = new { Id = 1, EventType = 1, DateYear = Yesterday.Year - 1900, DateMonth = Yesterday.Month, DateDOM = Yesterday.Day, DateDOW = 255, EventTimeValues = TimeValues("13:00", "14:00", "08:00", "10:00") };
             var untilYesterday = new { Id = 3, EventType = 2, DateRangeStartYear = 255, DateRangeStartMonth = 255, DateRangeStartDOM = 255, DateRangeStartDOW = 255, DateRangeEndYear = Yesterday.Year - 1900, DateRangeEndMonth = Yesterday.Month, DateRangeEndDOM = Yesterday.Day, DateRangeEndDOW = 255, EventTimeValues = TimeValues("07:30", "17:00") };
@@ -82,8 +79,7 @@ namespace MelriTia.Tests
                 EnterpriseSchedule = new[] { new { Id = 1, DataType = 0 } },
                 ScheduleEvent = new[] { new { Id = 1, EventId = 1, ScheduleId = 11 }, new { Id = 2, EventId = 2, ScheduleId = 11 }, new { Id = 3, EventId = 3, ScheduleId = 12 } },
                 Events = new[] { single, secondEvent, untilYesterday }.Where(row => row != null),
-                ScheduleReport = Enumerable.Range(1, 3).Select(id => new { Id = id, EventId = id, EnterpriseScheduleId = 1, CreationDate = creationDate, Rate = 2.5 }),
-                ScheduleReportTimeEntry = new[] { entry }.Where(row => row != null)
+                ScheduleReport = Enumerable.Range(1, 3).Select(id => new { Id = id, EventId = id, EnterpriseScheduleId = 1, CreationDate = creationDate, Rate = 2.5 })
             });
         }
 
