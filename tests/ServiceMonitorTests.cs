@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -38,11 +39,11 @@ namespace MelriTia.Tests
         {
             using (var files = new TestFiles(Database(true, true, true), Controllers(0, unknownSystem ? (int?)null : -3600)))
             {
-                var held = new ManualResetEventSlim();
-                var controllersBusy = Task.Run(() => busyControllers && Hold(held));
-                held.Wait(busyControllers ? 5000 : 0);
+                var release = new ManualResetEventSlim();
+                var controllersBusy = busyControllers ? Hold(release) : Task.CompletedTask;
 
                 var entries = Monitor(files, all => all.Count(entry => entry.EndsWith("Starting service")) == 2, out _);
+                release.Set();
                 controllersBusy.Wait();
 
                 int kill = entries.FindIndex(entry => entry == "Error: RC-WebView Service Monitor : A command to kill the service process was just issued");
@@ -97,20 +98,27 @@ namespace MelriTia.Tests
             return new JObject { ["Systems"] = systems }.ToString();
         }
 
-        /// <summary>Keeps the controllers file busy for 6 seconds, so the service's answers take as long.</summary>
-        private static bool Hold(ManualResetEventSlim held)
+        /// <summary>
+        /// Keeps the controllers file busy until released (or for a minute at most), so the service's answers wait as long.
+        /// Returns once the file is held.
+        /// </summary>
+        private static Task Hold(ManualResetEventSlim release)
         {
-            JsonTableFile.Controllers.Change<JObject>(rows =>
+            var held = new ManualResetEventSlim();
+            var holding = Task.Run(() => JsonTableFile.Controllers.Change<JObject>(rows =>
             {
                 held.Set();
-                Thread.Sleep(6000);
-            }, "Systems");
-            return true;
+                release.Wait(TimeSpan.FromMinutes(1));
+            }, "Systems"));
+            held.Wait();
+            return holding;
         }
 
         /// <summary>
         /// Runs the monitor as OnStart launches it, on an event log in the test's folder, until the entries satisfy done or
         /// the monitor ends (at most 30 seconds); then shuts it down, kills the service it started and returns the entries.
+        /// The controlled service gets a name of its own: its processes are found and killed by name machine-wide, where
+        /// other test runs start and kill theirs.
         /// </summary>
         private static List<string> Monitor(TestFiles files, Func<List<string>, bool> done, out bool serviceRunning)
         {
@@ -118,13 +126,16 @@ namespace MelriTia.Tests
             EventLog.CreateEventSource("MelriTia", "Application");
             var eventLog = new EventLog("Application", ".", "MelriTia");
             var shutdown = new CancellationTokenSource();
-            var monitor = new ServiceMonitor.ServiceMonitor(new WebViewServiceMonitorInput(eventLog, shutdown));
-            var service = new ServiceControlUtility("RCWEBVIEWSERVICE");
+            var input = new WebViewServiceMonitorInput(eventLog, shutdown);
+            string serviceName = "RCWEBVIEWSERVICE" + Guid.NewGuid().ToString("N");
+            typeof(WebViewServiceMonitorInput).GetProperty("ServiceController").SetValue(input, new ServiceControlUtility(serviceName));
+            var monitor = new ServiceMonitor.ServiceMonitor(input);
+            var service = new ServiceControlUtility(serviceName);
             try
             {
                 monitor.StartMonitoring();
                 var stopwatch = Stopwatch.StartNew();
-                while (monitor.IsServiceMonitorRunning && !done(Entries(eventLog)) && stopwatch.Elapsed.TotalSeconds < 30)
+                while (monitor.IsServiceMonitorRunning && !Done(eventLog, done) && stopwatch.Elapsed.TotalSeconds < 30)
                 {
                     Thread.Sleep(100);
                 }
@@ -139,7 +150,21 @@ namespace MelriTia.Tests
             finally
             {
                 service.KillService();
+                File.Delete(Path.Combine(Path.GetTempPath(), serviceName));
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+            }
+        }
+
+        /// <summary>Whether the entries satisfy done; an entry still being written reads as an empty file, so it counts as not yet.</summary>
+        private static bool Done(EventLog eventLog, Func<List<string>, bool> done)
+        {
+            try
+            {
+                return done(Entries(eventLog));
+            }
+            catch (NullReferenceException)
+            {
+                return false;
             }
         }
 
