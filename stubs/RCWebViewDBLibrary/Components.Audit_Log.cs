@@ -3,6 +3,7 @@ using System;
 
 namespace RCWebViewDBLibrary.Components.Audit_Log
 {
+    /// <summary>An entry of the audit log (AuditLogEntry table): what was done, by whom, from where.</summary>
     public class AuditLogEntry
     {
         public int Id { get; set; }

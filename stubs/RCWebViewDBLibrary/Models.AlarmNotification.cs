@@ -9,7 +9,6 @@ namespace RCWebViewDBLibrary.Models.AlarmNotification
     public class AlarmNotificationItem
     {
         public int Id { get; set; }
-        public string Name { get; set; }
         public List<int> SystemIds { get; set; } = new List<int>();
 
         /// <summary>The rule's recipients for a system (AlarmNotificationRecipient table), comma-separated.</summary>
@@ -27,7 +26,6 @@ namespace RCWebViewDBLibrary.Models.AlarmNotification
     /// <summary>An e-mail address that a rule sends a system's alarms to.</summary>
     public class AlarmNotificationRecipient
     {
-        public int Id { get; set; }
         public int RuleId { get; set; }
         public int SystemId { get; set; }
         public string Email { get; set; }

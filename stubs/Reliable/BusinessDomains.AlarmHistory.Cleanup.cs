@@ -18,7 +18,6 @@ namespace Reliable.BusinessDomains.AlarmHistory.Cleanup
     /// <summary>A site's automatic alarm history clean-up (AlarmHistoryCleanupSetting table): keeps DaysToKeep days.</summary>
     public class AlarmHistoryCleanupSetting
     {
-        public int Id { get; set; }
         public int SiteId { get; set; }
         public int DaysToKeep { get; set; }
     }

@@ -1,4 +1,4 @@
-// Stand-ins for the maker's navigation-group, rendering, tree-building, animation and descriptor libraries:
+// Stand-in for the maker's navigation-group, rendering, tree-building, animation and descriptor libraries:
 // types that Program.cs only registers with Autofac. Nothing calls their members.
 
 namespace Reliable.WebView.DataPersistence.Logs
