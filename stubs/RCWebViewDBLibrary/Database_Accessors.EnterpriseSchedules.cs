@@ -11,9 +11,6 @@ namespace RCWebViewDBLibrary.Database_Accessors
     public class AsyncStatus
     {
         public string ProcessId { get; set; }
-        public int? UserId { get; set; }
-        public string IpAddress { get; set; }
-        public string ChangeReason { get; set; }
     }
 
     public static partial class GeneralDBAccessor

@@ -40,7 +40,7 @@ namespace Reliable.WebView.Core.Legacy
         /// <summary>Records a clean-up process and a waiting task for each of its schedules (the TaskId of each).</summary>
         public static void CreateAsynStatus(ref List<CreateESSave> schedules, string processId, int? userId, string ipAddress, string changeReason, IEnterpriseScheduleLogService logService)
         {
-            JsonTableFile.Database.Insert(new AsyncStatus { ProcessId = processId, UserId = userId, IpAddress = ipAddress, ChangeReason = changeReason });
+            JsonTableFile.Database.Insert(new AsyncStatus { ProcessId = processId });
             foreach (var schedule in schedules)
             {
                 schedule.TaskId = JsonTableFile.Database.Insert(new EnterpriseScheduleResult
