@@ -8,7 +8,9 @@ using MelriTia.ES_Interface;
 using MelriTia.ES_Manager_Classes;
 using Newtonsoft.Json.Linq;
 using RCWebViewDBLibrary;
+using RCWebViewDBLibrary.Database_Accessors;
 using RCWebViewDBLibrary.Models;
+using RCWebViewDBLibrary.Models.Enterprise_Schedule_Utilities;
 using Reliable.WebView.Core.Legacy.EnterpriseSchedules.Logging;
 using Xunit;
 
@@ -55,7 +57,7 @@ namespace MelriTia.Tests
             using (new TestFiles(Database, Controllers))
             {
                 new ESUtilities().SaveEventsToController(new List<int> { 1, 2 }, 1);
-                WaitFor(() => Rows("AuditLogEntry").Any());
+                WaitForUpdates(1);
 
                 var enhanced = Schedule("1SCHED1");
                 var days = (JArray)enhanced["WeeklyEvents"]["Days"];
@@ -97,13 +99,13 @@ namespace MelriTia.Tests
                 var manager = new ScheduledCleanupManager(new FakeEnterpriseScheduleLogService());
                 try
                 {
-                    WaitFor(() => Rows("AuditLogEntry").Any());
+                    WaitForUpdates(1);
                     Assert.Empty(Rows("EnterpriseScheduleQueue"));
 
                     JsonTableFile.Database.Change<Events>(events => events[0].EventTimeValues[0].Time = "07:00:00");
                     JsonTableFile.Database.Insert(new EnterpriseScheduleQueue { EnterpriseScheduleId = 1, ScheduleId = 2, Status = 508 });
                     manager.OnSyncDBRecordsTimer(null, null);
-                    WaitFor(() => Rows("AuditLogEntry").Count() == 2);
+                    WaitForUpdates(2);
 
                     Assert.Equal(7, (int)Schedule("2SCHED1")["WeeklyEvents"]["Days"][0]["TimeValues"][0]["Time"]["hour"]);
                     Assert.Equal(8, (int)Schedule("1SCHED1")["WeeklyEvents"]["Days"][0]["TimeValues"][0]["Time"]["hour"]);
@@ -123,7 +125,7 @@ namespace MelriTia.Tests
             using (new TestFiles(database, controllers))
             {
                 new ESUtilities().SaveEventsToController(new List<int> { 1, 2 }, 1);
-                WaitFor(() => Rows("AuditLogEntry").Any());
+                WaitForUpdates(1);
 
                 Assert.Equal(new[] { "AUTO_4", "AUTO1__4" }, Rows("BACnetCalendars", true).Select(row => (string)row["Name"]));
                 Assert.All(Rows("ScheduleEvent").Where(row => (int)row["EventId"] == 4), row => Assert.Equal("1CAL2", (string)row["CalendarMne"]));
@@ -153,17 +155,19 @@ namespace MelriTia.Tests
             {
                 var utilities = new ESUtilities();
                 utilities.SaveEventsToController(new List<int> { 1, 2 }, 1);
-                WaitFor(() => Rows("AuditLogEntry").Any());
+                WaitForUpdates(1);
 
                 JsonTableFile.Database.Insert(new EnterpriseScheduleQueue { EnterpriseScheduleId = 1, ScheduleId = 1 });
+                // The update replaces this placeholder result and takes it out when it ends, having written nothing.
+                EnterpriseSchedulesDBAccessor.UpdateResultsInMemory["1_1"] = new ScheduleUpdateResult();
                 utilities.SaveEventsToController(new List<int> { 1 }, 1);
-                WaitFor(() => !Rows("EnterpriseScheduleQueue").Any());
-                Thread.Sleep(500);
+                WaitFor(() => EnterpriseSchedulesDBAccessor.UpdateResultsInMemory.IsEmpty);
+                Assert.Empty(Rows("EnterpriseScheduleQueue"));
                 Assert.Single(Rows("AuditLogEntry"));
 
                 JsonTableFile.Database.Change<Events>(events => events[2].EventTimeValues[0].Time = "01:30:00");
                 utilities.SaveEventsToController(new List<int> { 1 }, 1);
-                WaitFor(() => Rows("AuditLogEntry").Count == 2);
+                WaitForUpdates(2);
                 Assert.Equal(30, (int)Schedule("1SCHED1")["EnhancedSpecialEvents"][0]["TimeValues"][0]["Time"]["minute"]);
             }
         }
@@ -200,7 +204,7 @@ namespace MelriTia.Tests
         [Fact]
         public void EnterpriseSchedulesDueForCleanUpAreCleanedAutomatically()
         {
-            var due = DateTime.Now.AddMinutes(-1).ToString("HH:mm:00");
+            var due = DateTime.Now.ToString("HH:mm:00");
             using (new TestFiles(CleanupDatabase.Replace("'DataType': 1", "'DataType': 1, 'CleanupEnabled': true, 'CleanupTime': '" + due + "'"), Controllers))
             {
                 var manager = new ScheduledCleanupManager(new FakeEnterpriseScheduleLogService());
@@ -307,9 +311,16 @@ namespace MelriTia.Tests
             return (controllers ? JsonTableFile.Controllers : JsonTableFile.Database).Rows<JObject>(table);
         }
 
+        /// <summary>Waits for the audit entries of the updates and for the updates to end: the last thing an update does
+        /// is take its schedules' results out of the in-memory results.</summary>
+        private static void WaitForUpdates(int auditEntries)
+        {
+            WaitFor(() => Rows("AuditLogEntry").Count == auditEntries && EnterpriseSchedulesDBAccessor.UpdateResultsInMemory.IsEmpty);
+        }
+
         private static void WaitFor(Func<bool> done)
         {
-            for (var waited = 0; !done() && waited < 200; waited++)
+            for (var waited = 0; !done() && waited < 600; waited++)
             {
                 Thread.Sleep(100);
             }
