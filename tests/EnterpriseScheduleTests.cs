@@ -169,6 +169,11 @@ namespace MelriTia.Tests
                 utilities.SaveEventsToController(new List<int> { 1 }, 1);
                 WaitForUpdates(2);
                 Assert.Equal(30, (int)Schedule("1SCHED1")["EnhancedSpecialEvents"][0]["TimeValues"][0]["Time"]["minute"]);
+
+                JsonTableFile.Database.Change<Events>(events => events[2].Label = "Christmas");
+                utilities.SaveEventsToController(new List<int> { 1 }, 1);
+                WaitForUpdates(3);
+                Assert.Equal("#Christmas", (string)Schedule("1SCHED1")["EnhancedSpecialEvents"][0]["Label"]);
             }
         }
 

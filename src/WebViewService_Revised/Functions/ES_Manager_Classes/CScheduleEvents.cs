@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using DaldaTo;
 using Newtonsoft.Json;
+using Reliable.CrossCuttingUtilities.Extensions;
 using Reliable.WebView.Core.Legacy;
 using Reliable.WebView.Core.Legacy.EnterpriseSchedules;
 using Calendar = RCWebViewDBLibrary.Models.Calendar;
@@ -18,7 +20,10 @@ namespace MelriTia.ES_Manager_Classes
     /// <summary>The weekly and special events of one schedule, from the controller or from the database, for comparing the two.</summary>
     public class CScheduleEvents
     {
-        /// <summary>The special events, each described by its priority, time values and dates.</summary>
+        /// <summary>The most bytes of a label the controller takes.</summary>
+        private const int MaxLabelSize = 20;
+
+        /// <summary>The special events, each described by its label, priority, time values and dates.</summary>
         private readonly List<string> specialEvents = new List<string>();
 
         /// <summary>Reads the events of a schedule as the controller holds them.</summary>
@@ -32,19 +37,21 @@ namespace MelriTia.ES_Manager_Classes
             foreach (var specialEvent in schedule.SpecialEvents ?? new SEventCollection())
             {
                 var timeValues = specialEvent.TimeValues;
-                specialEvents.Add(Describe(specialEvent.EventPriority, new TimeVal(ref timeValues, dataType), specialEvent.CalendarEntry,
+                specialEvents.Add(Describe(null, specialEvent.EventPriority, new TimeVal(ref timeValues, dataType), specialEvent.CalendarEntry,
                     specialEvent.CalendarReference, default(RC_BACNET_DATERANGE)));
             }
 
             foreach (var specialEvent in schedule.EnhancedSpecialEvents ?? new ESEventCollection())
             {
                 var timeValues = specialEvent.TimeValues;
-                specialEvents.Add(Describe(specialEvent.EventPriority, new TimeVal(ref timeValues, dataType), specialEvent.CalendarEntry,
+                specialEvents.Add(Describe(specialEvent.Label, specialEvent.EventPriority, new TimeVal(ref timeValues, dataType), specialEvent.CalendarEntry,
                     specialEvent.CalendarReference, specialEvent.DateRange));
             }
         }
 
-        /// <summary>Reads the events of a schedule as the database holds them, as they are written to the controller.</summary>
+        /// <summary>Reads the events of a schedule as the database holds them, as they are written to the controller: as
+        /// enhanced special events (labelled, with date ranges where the controller takes them) unless its device is a
+        /// third party (29) or offline (65535) one.</summary>
         /// <param name="eventsFromDatabase">The events of the schedule.</param>
         /// <param name="entId">The enterprise schedule identification number.</param>
         /// <param name="supportsDateRange">Whether the controller takes date range events.</param>
@@ -53,28 +60,32 @@ namespace MelriTia.ES_Manager_Classes
         {
             WeeklyEvents = new CWeeklyEvents(eventsFromDatabase, entId);
             var dataType = (RC)(LegacyDataAccessor.GetEnterpriseSchedule(entId).DataType ?? 0);
+            var schedule = EnterpriseSchedulerDBAccessor.GetScheduleById(scheduleId);
+            var deviceType = new Webview().GetBACnetDevice(schedule.SystemId.Value, int.Parse(Regex.Match(schedule.ScheduleBacnetMne, @"\d+").Value)).DeviceType;
+            var enhanced = deviceType != 29 && deviceType != 65535;
 
             foreach (var singleEvent in eventsFromDatabase.Where(singleEvent => singleEvent.EventType != (int)EventTypes.Default))
             {
                 var scheduleEvent = EnterpriseSchedulerDBAccessor.GetScheduleEvent(singleEvent.Id, scheduleId, null);
+                var label = enhanced ? ("#" + singleEvent.Label).UTF8LimitLength(MaxLabelSize) : null;
                 var priority = (byte)scheduleEvent.EventPriority;
                 var timeValues = new TimeVal(singleEvent.Tvs, dataType);
 
                 if (singleEvent.EventType != (int)EventTypes.DateRanges)
                 {
-                    specialEvents.Add(Describe(priority, timeValues, Entry(singleEvent), null, default(RC_BACNET_DATERANGE)));
+                    specialEvents.Add(Describe(label, priority, timeValues, Entry(singleEvent), null, default(RC_BACNET_DATERANGE)));
                 }
-                else if (supportsDateRange)
+                else if (enhanced && supportsDateRange)
                 {
                     var range = new DateRange(singleEvent.StartDate, singleEvent.EndDate, new StringBuilder()).DateRange;
                     foreach (var calendar in EnterpriseSchedulerDBAccessor.GetCalendars(scheduleEvent.Id))
                     {
-                        specialEvents.Add(Describe(priority, timeValues, Entry(calendar), null, range));
+                        specialEvents.Add(Describe(label, priority, timeValues, Entry(calendar), null, range));
                     }
                 }
-                else if (!string.IsNullOrEmpty(scheduleEvent.CalendarMne) && scheduleEvent.CalendarMne != "Processing")
+                else if (!string.IsNullOrEmpty(scheduleEvent.CalendarMne) && (!enhanced || scheduleEvent.CalendarMne != "Processing"))
                 {
-                    specialEvents.Add(Describe(priority, timeValues, null, scheduleEvent.CalendarMne, default(RC_BACNET_DATERANGE)));
+                    specialEvents.Add(Describe(label, priority, timeValues, null, scheduleEvent.CalendarMne, default(RC_BACNET_DATERANGE)));
                 }
             }
         }
@@ -88,10 +99,11 @@ namespace MelriTia.ES_Manager_Classes
             return WeeklyEvents.Equals(events.WeeklyEvents) && specialEvents.SequenceEqual(events.specialEvents);
         }
 
-        private static string Describe(byte priority, TimeVal timeValues, CalendarEntry entry, string calendarReference, RC_BACNET_DATERANGE dateRange)
+        private static string Describe(string label, byte priority, TimeVal timeValues, CalendarEntry entry, string calendarReference, RC_BACNET_DATERANGE dateRange)
         {
             return JsonConvert.SerializeObject(new
             {
+                label,
                 priority,
                 timeValues = timeValues.List.Select(timeValue => timeValue.Time + "=" + timeValue.Value),
                 entry,
