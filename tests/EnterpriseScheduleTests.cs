@@ -82,7 +82,7 @@ namespace MelriTia.Tests
             using (new TestFiles(Database, Controllers.Replace("'Mne': '2SCHED1'", "'Mne': '2SCHED9'")))
             {
                 new ESUtilities().UpdateSchedule(2, 1);
-                WaitFor(() => Rows("AuditLogEntry").Any());
+                WaitFor(() => Rows("AuditLogEntry").Any() && Rows("BACnetCalendars", true).Any(calendar => calendar["DateList"].HasValues));
 
                 var queued = Rows("EnterpriseScheduleQueue").Single(row => (int)row["ScheduleId"] == 2);
                 Assert.Equal(new[] { 508, 1, 31 }, new[] { (int)queued["Status"], (int)queued["ErrorClass"], (int)queued["ErrorReason"] });
