@@ -122,6 +122,8 @@ namespace MelriTia.Tests
         /// </summary>
         private static List<string> Monitor(TestFiles files, Func<List<string>, bool> done, out bool serviceRunning)
         {
+            // The monitor blocks pool threads while each probe waits for another; a cold pool adds threads slowly under load.
+            ThreadPool.SetMinThreads(16, 16);
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + files.Folder);
             EventLog.CreateEventSource("MelriTia", "Application");
             var eventLog = new EventLog("Application", ".", "MelriTia");
