@@ -112,16 +112,7 @@ namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules
         /// <summary>Takes the first 20 schedules queued for clean-up of an enterprise schedule out of the queue.</summary>
         public static List<ScheduleToCleanup> PullSchedulesToCleanup(int entId)
         {
-            var pulled = new List<ScheduleToCleanup>();
-            if (Db.Rows<ScheduleToCleanup>().Any(row => row.EnterpriseScheduleId == entId))
-            {
-                Db.Change<ScheduleToCleanup>(rows =>
-                {
-                    pulled = rows.Where(row => row.EnterpriseScheduleId == entId).Take(20).ToList();
-                    rows.RemoveAll(pulled.Contains);
-                });
-            }
-            return pulled;
+            return Pull<ScheduleToCleanup>(row => row.EnterpriseScheduleId == entId, 20);
         }
 
         /// <summary>The queued schedules of an enterprise schedule that are not being sent.</summary>
@@ -204,16 +195,7 @@ namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules
         /// <summary>Takes the calendars of an enterprise schedule waiting to be written out of the table.</summary>
         public static List<CalendarUpdateOperation> PullCalendarsToUpdate(int entId)
         {
-            var pulled = new List<CalendarUpdateOperation>();
-            if (Db.Rows<CalendarUpdateOperation>().Any(row => row.EnterpriseScheduleId == entId))
-            {
-                Db.Change<CalendarUpdateOperation>(rows =>
-                {
-                    pulled = rows.Where(row => row.EnterpriseScheduleId == entId).ToList();
-                    rows.RemoveAll(pulled.Contains);
-                });
-            }
-            return pulled;
+            return Pull<CalendarUpdateOperation>(row => row.EnterpriseScheduleId == entId, int.MaxValue);
         }
 
         public static void AssignCalendarMnemonics(string calendarMne, List<ScheduleEvent> scheduleEvents, int deviceInstance, IEnterpriseScheduleLogService logService)
@@ -379,6 +361,21 @@ namespace Reliable.WebView.Core.Legacy.EnterpriseSchedules
             var events = Db.Rows<Events>().Where(row => row.EventType == (int)CEventTypes.DateRanges).ToList();
             return Db.Rows<ScheduleEvent>().Where(row => schedules.Contains(row.ScheduleId))
                 .Select(row => Tuple.Create(row, events.FirstOrDefault(singleEvent => singleEvent.Id == row.EventId))).Where(pair => pair.Item2 != null).ToList();
+        }
+
+        /// <summary>Takes up to <paramref name="count"/> matching rows out of their table; the file is written only when there are some.</summary>
+        private static List<T> Pull<T>(Func<T, bool> match, int count)
+        {
+            var pulled = new List<T>();
+            if (Db.Rows<T>().Any(match))
+            {
+                Db.Change<T>(rows =>
+                {
+                    pulled = rows.Where(match).Take(count).ToList();
+                    rows.RemoveAll(pulled.Contains);
+                });
+            }
+            return pulled;
         }
 
         private static void SetQueueStatus(List<int> scheduleIds, int status, int errorClass, int errorReason)
