@@ -52,6 +52,32 @@ namespace MelriTia.Tests
             }
         }
 
+        [Fact]
+        public void AServiceKilledFromOutsideFailsTheNextProbeAndIsStartedAgain()
+        {
+            using (var files = new TestFiles(Database(true, true, true), Controllers(0, 0)))
+            {
+                bool killed = false;
+                var entries = Monitor(files, all =>
+                {
+                    if (!killed && all.Any(entry => entry.Contains("responsive on all systems")))
+                    {
+                        var process = Process.GetProcessesByName(DaldaTo.Webview.ServiceName).Single();
+                        process.Kill();
+                        process.WaitForExit();
+                        killed = true;
+                    }
+                    return all.Count(entry => entry.EndsWith("Starting service")) == 2;
+                }, out bool serviceRunning);
+
+                int responsive = entries.FindIndex(entry => entry.Contains("responsive on all systems"));
+                int failed = entries.FindIndex(entry => entry.Contains("Ping operation for system id 1 failed to complete"));
+                Assert.True(responsive >= 0 && responsive < failed);
+                Assert.True(entries.FindLastIndex(entry => entry.EndsWith("Starting service")) > failed);
+                Assert.True(serviceRunning);
+            }
+        }
+
         [Theory]
         [InlineData(true, false, "Error")]
         [InlineData(false, true, "Information")]
@@ -131,6 +157,7 @@ namespace MelriTia.Tests
             var input = new WebViewServiceMonitorInput(eventLog, shutdown);
             string serviceName = "RCWEBVIEWSERVICE" + Guid.NewGuid().ToString("N");
             typeof(WebViewServiceMonitorInput).GetProperty("ServiceController").SetValue(input, new ServiceControlUtility(serviceName));
+            DaldaTo.Webview.ServiceName = serviceName;
             var monitor = new ServiceMonitor.ServiceMonitor(input);
             var service = new ServiceControlUtility(serviceName);
             try
