@@ -62,9 +62,7 @@ namespace MelriTia.Tests
                 {
                     if (!killed && all.Any(entry => entry.Contains("responsive on all systems")))
                     {
-                        var process = Process.GetProcessesByName(DaldaTo.Webview.ServiceName).Single();
-                        process.Kill();
-                        process.WaitForExit();
+                        new ServiceControlUtility(DaldaTo.Webview.ServiceName).KillService();
                         killed = true;
                     }
                     return all.Count(entry => entry.EndsWith("Starting service")) == 2;

@@ -1,9 +1,9 @@
 // Stand-in for DaldaTo, the RC-WebView service: when it last reached each system, from the controllers' JSON file,
 // answered only while the service runs.
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceProcess;
 using Newtonsoft.Json.Linq;
 using RCWebViewDBLibrary;
 
@@ -20,7 +20,9 @@ namespace DaldaTo
         /// </summary>
         public DateTime LastModified(int systemId)
         {
-            if (Process.GetProcessesByName(ServiceName).Length == 0)
+            var service = new MelriTia.Components.ServiceController(ServiceName);
+            service.Refresh();
+            if (service.Status != ServiceControllerStatus.Running)
             {
                 throw new EndpointNotFoundException("The RC-WebView service " + ServiceName + " is not running.");
             }
