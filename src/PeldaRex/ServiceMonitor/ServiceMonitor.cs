@@ -49,7 +49,10 @@ namespace MelriTia.ServiceMonitor
 				{
 					try
 					{
-						Thread.CurrentThread.Name = ServiceMonitorThreadName;
+						if (Thread.CurrentThread.Name == null)
+						{
+							Thread.CurrentThread.Name = ServiceMonitorThreadName;
+						}
 
 						while (!runContext.ServiceShutdownToken.IsCancellationRequested)
 						{
@@ -104,7 +107,7 @@ namespace MelriTia.ServiceMonitor
 		{
 			infoLogger.MakingSureServiceIsResponsive();
 
-			CancellationTokenSource serviceResponsiveToken = CancellationTokenSource.CreateLinkedTokenSource(runContext.ServiceShutdownToken.Token);
+			using CancellationTokenSource serviceResponsiveToken = CancellationTokenSource.CreateLinkedTokenSource(runContext.ServiceShutdownToken.Token);
 
 			while (!serviceResponsiveToken.IsCancellationRequested)
 			{
@@ -216,11 +219,14 @@ namespace MelriTia.ServiceMonitor
 
 			try
 			{
-				CancellationTokenSource aquireServiceInterface = CancellationTokenSource.CreateLinkedTokenSource(tokenSource.Token);
+				using CancellationTokenSource aquireServiceInterface = CancellationTokenSource.CreateLinkedTokenSource(tokenSource.Token);
 
 				Task<IServiceBeingMonitored> aquireTask = Task.Run(() =>
 					{
-						Thread.CurrentThread.Name = ConnectWithServiceThreadName;
+						if (Thread.CurrentThread.Name == null)
+						{
+							Thread.CurrentThread.Name = ConnectWithServiceThreadName;
+						}
 
 						try
 						{
@@ -337,11 +343,14 @@ namespace MelriTia.ServiceMonitor
 
 			try
 			{
-				CancellationTokenSource timeoutTaskTokenSource = CancellationTokenSource.CreateLinkedTokenSource(serviceResponsiveToken.Token);
+				using CancellationTokenSource timeoutTaskTokenSource = CancellationTokenSource.CreateLinkedTokenSource(serviceResponsiveToken.Token);
 
 				Task<bool> serviceProbeTask = Task.Run(() =>
 					{
-						Thread.CurrentThread.Name = GetLastModifiedThreadName + systemId.ToString();
+						if (Thread.CurrentThread.Name == null)
+						{
+							Thread.CurrentThread.Name = GetLastModifiedThreadName + systemId.ToString();
+						}
 
 						return serviceBeingMonitored.CanServiceReachSystem(systemId);
 					},
