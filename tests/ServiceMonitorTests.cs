@@ -32,7 +32,7 @@ namespace MelriTia.Tests
         }
 
         [Theory]
-        [InlineData(false, false, "Error: RC-WebView Service Monitor : RC-WebView Service Monitor :  Service has outdated data in its map for system id 2. System protocol is DUAL.")]
+        [InlineData(false, false, "Error: RC-WebView Service Monitor : Service has outdated data in its map for system id 2. System protocol is DUAL.")]
         [InlineData(true, false, "Error: RC-WebView Service Monitor : Ping operation for system id 2 failed to complete. Service is therefore deemed as unresponsive")]
         [InlineData(false, true, "Error: RC-WebView Service Monitor : Ping operation for system id 1 didn't complete within 5 seconds")]
         public void AStaleFailedOrSlowProbeKillsTheServiceWhichIsStartedAgain(bool unknownSystem, bool busyControllers, string logged)

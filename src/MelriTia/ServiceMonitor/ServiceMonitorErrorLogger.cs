@@ -16,7 +16,7 @@ namespace MelriTia.ServiceMonitor
 
 		public void ErrorInteractingWithService(int systemId, string networkProtocol)
 		{
-			string message = $"{LogPrefix} Error while interacting with service for system id {systemId}. System protocol is {networkProtocol.ToUpper()}.";
+			string message = $"Error while interacting with service for system id {systemId}. System protocol is {networkProtocol.ToUpper()}.";
 
 			WriteLogEntry(message);
 		}
@@ -61,7 +61,7 @@ namespace MelriTia.ServiceMonitor
 
 		public void ServiceHasOutdatedDataFor(int systemId, string networkProtocol)
 		{
-			string message = $"{LogPrefix} Service has outdated data in its map for system id {systemId}. System protocol is {networkProtocol.ToUpper()}.";
+			string message = $"Service has outdated data in its map for system id {systemId}. System protocol is {networkProtocol.ToUpper()}.";
 
 			WriteLogEntry(message);
 		}
