@@ -161,7 +161,7 @@ namespace MelriTia
                 this.svcHost.Close();
 
             this.svcHost = new ServiceHost(typeof(ESUtilities));
-            this.svcHost.CloseTimeout = new TimeSpan(50);
+            this.svcHost.CloseTimeout = TimeSpan.FromSeconds(50);
             this.svcHost.Open();
 
             try
@@ -183,11 +183,11 @@ namespace MelriTia
                 this.svcHostAppPool.Close();
 
             this.svcHostAppPool = new ServiceHost(typeof(AppPoolService));
-            this.svcHostAppPool.CloseTimeout = new TimeSpan(50);
+            this.svcHostAppPool.CloseTimeout = TimeSpan.FromSeconds(50);
             this.svcHostAppPool.Open();
 
             this.svcHostDescriptorManager = new ServiceHost(typeof(DescriptorManager.DescriptorManager));
-            this.svcHostDescriptorManager.CloseTimeout = new TimeSpan(50);
+            this.svcHostDescriptorManager.CloseTimeout = TimeSpan.FromSeconds(50);
             this.svcHostDescriptorManager.Open();
 
             this.svcHostLiveDataNavGroups.Open();
