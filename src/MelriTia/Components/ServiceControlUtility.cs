@@ -46,6 +46,10 @@ namespace MelriTia.Components
                 {
                     // ignored
                 }
+                finally
+                {
+                    process?.Dispose();
+                }
             }
             serviceController.Refresh();
         }
