@@ -77,6 +77,23 @@ namespace MelriTia.Tests
         }
 
         [Fact]
+        public void ACalendarOnADayOfEveryMonthSkipsShorterMonthsAndACalendarBeingCreatedIsNotReferenced()
+        {
+            var database = Database.Replace("'2099-01-05', 'EndDate': '2099-01-07'", "'2099-01-01', 'EndDate': '2099-05-31'")
+                .Replace("'ScheduleEventId': 4, 'EventType': 1, 'DateYear': 255, 'DateMonth': 255, 'DateDOM': 255", "'ScheduleEventId': 4, 'EventType': 1, 'DateYear': 255, 'DateMonth': 255, 'DateDOM': 31")
+                .Replace("'Id': 8, 'EventId': 4, 'ScheduleId': 2, 'EventPriority': 12", "'Id': 8, 'EventId': 4, 'ScheduleId': 2, 'EventPriority': 12, 'CalendarMne': 'Processing', 'Processing': true");
+            using (new TestFiles(database, Controllers))
+            {
+                new ESUtilities().SaveEventsToController(new List<int> { 1, 2 }, 1);
+                WaitForUpdates(1);
+
+                var calendar = Rows("BACnetCalendars", true).Single(row => (string)row["Mne"] == "1CAL1");
+                Assert.Equal(new[] { "1/31", "3/31", "5/31" }, calendar["DateList"].Select(entry => $"{entry["Date"]["month"]}/{entry["Date"]["day_of_month"]}"));
+                Assert.Single(Schedule("2SCHED1")["SpecialEvents"]);
+            }
+        }
+
+        [Fact]
         public void UpdateScheduleOfAScheduleTheControllerLacksLeavesItsQueueEntryAt508()
         {
             using (new TestFiles(Database, Controllers.Replace("'Mne': '2SCHED1'", "'Mne': '2SCHED9'")))

@@ -613,7 +613,7 @@ namespace MelriTia.ES_Manager_Classes
         {
           logDetails.AppendLine("Starting the process that will send events from database to controller.");
 
-          if (PerformWriteToController(deviceToCalendarErrorMap, eventsForSchedule, out errorCode, out errorDescription, logDetails, logAsError))
+          if (PerformWriteToController(deviceToCalendarErrorMap, eventsForSchedule, out errorCode, out errorDescription, logDetails, ref logAsError))
           {
             retVal = SaveTypes.WriteOccurred;
           }
@@ -836,7 +836,7 @@ namespace MelriTia.ES_Manager_Classes
         specialEvent.CalendarReference = scheduleEvent.CalendarMne;
 
         // set the event only if the calendarmne is there and is already created, so as to avoid half baked data.
-        if (!string.IsNullOrEmpty(calendarMnemonic))
+        if (!string.IsNullOrEmpty(calendarMnemonic) && calendarMnemonic != "Processing")
         {
           specialEventsCollection.Add(specialEvent);
         }
@@ -903,9 +903,9 @@ namespace MelriTia.ES_Manager_Classes
       {
         DateTime calendarDate = NormalizeCalendarDate(anyYear, anyMonth, anyDayOfMonth, currentDate, databaseCalendar);
 
-        if (calendarDate == currentDate.Date)
+        isWildCardFound = calendarDate == currentDate.Date;
+        if (isWildCardFound)
         {
-          isWildCardFound = true;
           RC_BACNET_DATE calDate = new RC_BACNET_DATE
           {
             year = (byte)(currentDate.Year - BACnetYearOffset),
@@ -1135,11 +1135,11 @@ namespace MelriTia.ES_Manager_Classes
       int normalizedYear = anyYear ? currentDate.Year : databaseCalendar.DateYear.Value + BACnetYearOffset;
       int normalizedMonth = anyMonth ? currentDate.Month : databaseCalendar.DateMonth.Value;
       int normalizedDayOfMonth = anyDayOfMonth ? currentDate.Day : databaseCalendar.DateDOM.Value;
-      return new DateTime(normalizedYear, normalizedMonth, normalizedDayOfMonth);
+      return normalizedDayOfMonth > DateTime.DaysInMonth(normalizedYear, normalizedMonth) ? DateTime.MinValue : new DateTime(normalizedYear, normalizedMonth, normalizedDayOfMonth);
     }
 
     private bool PerformWriteToController(Dictionary<string, JObject> deviceToCalendarErrorMap, List<Events> eventsForSchedule, out string errorCode, out string errorDescription,
-      StringBuilder logDetailsBuilder, bool logAsError)
+      StringBuilder logDetailsBuilder, ref bool logAsError)
     {
       DaldaTo.Webview objControl = new DaldaTo.Webview();
       DaldaTo.BACnetSched schedule = new DaldaTo.BACnetSched();

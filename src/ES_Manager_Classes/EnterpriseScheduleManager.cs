@@ -92,6 +92,7 @@ namespace MelriTia.ES_Manager_Classes
             }
             catch (Exception ex)
             {
+                ProcessId = string.Empty;
                 GeneralDBAccessor.InsertException(ex);
                 logService.ErrorLogger.LogException(ex, codeLocation,"Failed while trying to queue up old schedule events for clean up");
             }
@@ -804,8 +805,9 @@ namespace MelriTia.ES_Manager_Classes
             //We're going to create all of these, because the ones we are creating are most commonly for single events or events that span days.
             foreach (IGrouping<int, ScheduleEvent> scheduleEventsForEvent in groupedCalendarEvents1)
             {
-                //If an error occurs on the last event, the error will be returned in this object
-                CreateCalendars(scheduleEventsForEvent, logService, out calendarBACnetError);
+                //If an error occurs on any event, the last error will be returned in this object
+                CreateCalendars(scheduleEventsForEvent, logService, out var eventBACnetError);
+                calendarBACnetError = eventBACnetError ?? calendarBACnetError;
             }
 
             //Now we're going to ensure the groups are there, because the ones that are established are the same for each object created, and if they're

@@ -83,7 +83,7 @@ namespace MelriTia.ES_Manager_Classes
                         specialEvents.Add(Describe(label, priority, timeValues, Entry(calendar), null, range));
                     }
                 }
-                else if (!string.IsNullOrEmpty(scheduleEvent.CalendarMne) && (!enhanced || scheduleEvent.CalendarMne != "Processing"))
+                else if (!string.IsNullOrEmpty(scheduleEvent.CalendarMne) && scheduleEvent.CalendarMne != "Processing")
                 {
                     specialEvents.Add(Describe(label, priority, timeValues, null, scheduleEvent.CalendarMne, default(RC_BACNET_DATERANGE)));
                 }
