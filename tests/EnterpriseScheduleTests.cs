@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -248,6 +249,40 @@ namespace MelriTia.Tests
             }
         }
 
+        [Fact]
+        public void AnEnterpriseScheduleWithoutCleanUpTimeDoesNotHideTheOnesDue()
+        {
+            var due = DateTime.Now.ToString("HH:mm:00");
+            using (new TestFiles("{ 'EnterpriseSchedule': [ { 'Id': 1 }, { 'Id': 2, 'CleanupEnabled': true, 'CleanupTime': '" + due + "' } ] }"))
+            {
+                var tasks = EnterpriseSchedulerDBAccessorTalleNex.GetEnterpriseSchedulesForCleanup(new FakeEnterpriseScheduleLogService());
+                Assert.Equal(2, tasks.Single().EnterpriseSchedId);
+            }
+        }
+
+        [Fact]
+        public void TheCleanUpToControllerTimerRunsAgainAfterADatabaseFailure()
+        {
+            using (new TestFiles(CleanupDatabase, Controllers))
+            {
+                var manager = new ScheduledCleanupManager(new FakeEnterpriseScheduleLogService());
+                try
+                {
+                    File.WriteAllText(JsonTableFile.Database.FilePath, "{");
+                    Thread.Sleep(2500);
+                    File.WriteAllText(JsonTableFile.Database.FilePath, CleanupDatabase);
+
+                    var utilities = new ESUtilities();
+                    var processId = utilities.CleanupEntSchedule(1, 7);
+                    WaitFor(() => utilities.CleanupStatus(processId).completeSchedules == 2);
+                }
+                finally
+                {
+                    manager.Close();
+                }
+            }
+        }
+
         [Theory]
         [InlineData("'EventType': 0, 'WeeklyDay': 1", 7, false)]
         [InlineData("'EventType': 0, 'WeeklyDay': 1", -1, true)]
@@ -309,6 +344,7 @@ namespace MelriTia.Tests
 
                     var status = utilities.CleanupStatus(processId);
                     Assert.Equal("error", status.error);
+                    Assert.True(status.hasError);
                     var error = status.errors.Single();
                     Assert.Equal(new[] { "2SCHED1", "Office" }, new[] { error.scheduleMne, error.block });
                     Assert.Contains("\"reason\":31", error.error);

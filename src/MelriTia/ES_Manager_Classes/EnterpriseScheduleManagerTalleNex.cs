@@ -71,7 +71,7 @@ namespace MelriTia.ES_Manager_Classes
             var parameters = new List<KeyValuePair<string, string>>
             {
                 new KeyValuePair<string, string>("processId", processId),
-                new KeyValuePair<string, string>("processId", processId)
+                new KeyValuePair<string, string>("abort", $"{abort}")
             };
 
             logService.InfoLogger.EnterFunction(methodInfo, parameters.ToArray());
@@ -115,6 +115,7 @@ namespace MelriTia.ES_Manager_Classes
                         }
                     }
 
+                    result.hasError = hasError;
                     int totalChildSchedCheck = totalChildSched;
                     if (hasError)
                     {

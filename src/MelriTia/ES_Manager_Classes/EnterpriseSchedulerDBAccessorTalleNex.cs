@@ -41,7 +41,7 @@ namespace MelriTia.ES_Manager_Classes
 
                     foreach (var entSched in allEnterpriseScheds)
                     {
-                        TimeSpan endTime = (TimeSpan)entSched.CleanupTime;
+                        TimeSpan endTime = entSched.CleanupTime.GetValueOrDefault();
                         endTime = endTime.Add(new TimeSpan(0, 30, 0));
 
                         StringBuilder stringBuilder = new StringBuilder($"Evaluating row in {nameof(RCWebViewDBLibrary.Models.EnterpriseSchedule)} table with Id \"{entSched.Id}\" to see if it is due for clean up.");

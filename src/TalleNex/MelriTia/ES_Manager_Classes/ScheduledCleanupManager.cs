@@ -102,38 +102,43 @@ namespace MelriTia.ES_Manager_Classes
             {
                 cleanupToControllerTimer.Enabled = false;
 
-                var logDetails = new StringBuilder("Begin processing the OnCleanupToControllerTimer timer handler");
-                logDetails.AppendLine();
-
-                var allEnterpriseScheduleIds = EnterpriseSchedulerDBAccessor.GetAllEnterpriseScheduleIds(tempLogger);
-                foreach (var id in allEnterpriseScheduleIds)
+                try
                 {
-                    if (cleanupToControllerTasks.TryGetValue(id, out var task))
+                    var logDetails = new StringBuilder("Begin processing the OnCleanupToControllerTimer timer handler");
+                    logDetails.AppendLine();
+
+                    var allEnterpriseScheduleIds = EnterpriseSchedulerDBAccessor.GetAllEnterpriseScheduleIds(tempLogger);
+                    foreach (var id in allEnterpriseScheduleIds)
                     {
-                        if (task.IsCompleted)
+                        if (cleanupToControllerTasks.TryGetValue(id, out var task))
                         {
-                            logDetails.AppendLine($"Starting a new clean up task for Enterprise Schedule Id {id}. Previously started task had already completed.");
-                            cleanupToControllerTasks[id] = Task.Factory.StartNew(() => CleanupEventsInController(id));
+                            if (task.IsCompleted)
+                            {
+                                logDetails.AppendLine($"Starting a new clean up task for Enterprise Schedule Id {id}. Previously started task had already completed.");
+                                cleanupToControllerTasks[id] = Task.Factory.StartNew(() => CleanupEventsInController(id));
+                            }
+                            else
+                            {
+                                logDetails.AppendLine($"A clean up task for Enterprise Schedule Id {id} is already running");
+                            }
                         }
                         else
                         {
-                            logDetails.AppendLine($"A clean up task for Enterprise Schedule Id {id} is already running");
+                            logDetails.AppendLine($"Starting a new clean up task for Enterprise Schedule Id {id}.");
+                            cleanupToControllerTasks[id] = Task.Factory.StartNew(() => CleanupEventsInController(id));
                         }
                     }
-                    else
-                    {
-                        logDetails.AppendLine($"Starting a new clean up task for Enterprise Schedule Id {id}.");
-                        cleanupToControllerTasks[id] = Task.Factory.StartNew(() => CleanupEventsInController(id));
-                    }
+
+                    logDetails.AppendLine("Finished processing the OnCleanupToControllerTimer timer handler");
+
+                    tempLogger.InfoLogger.LogMessage(logDetails.ToString(), loc);
+
+                    logger.ExitFunction(loc);
                 }
-
-                logDetails.AppendLine("Finished processing the OnCleanupToControllerTimer timer handler");
-
-                tempLogger.InfoLogger.LogMessage(logDetails.ToString(), loc);
-
-                logger.ExitFunction(loc);
-
-                cleanupToControllerTimer.Enabled = true;
+                finally
+                {
+                    cleanupToControllerTimer.Enabled = true;
+                }
             }
         }
 
@@ -333,9 +338,9 @@ namespace MelriTia.ES_Manager_Classes
                         if (status.totalSchedules > 0 && status.totalSchedules == status.completeSchedules)
                         {
                             var processedSchedules = schedulesToCleanup
+                                .Where(sched => sched.ProcessId == processId)
                                 .GroupBy(sched => sched.SystemId)
                                 .Select(sched => sched.First())
-                                .Where(sched => sched.ProcessId == processId)
                                 .ToList();
 
                             logDetails.AppendLine($"All clean up tasks for process id {processId} were completed. Starting the calendar clean up process.");
@@ -398,8 +403,15 @@ namespace MelriTia.ES_Manager_Classes
 
             foreach (var esqItemIdGroup in allEsqItemGroupByEnterpriseScheduleIds)
             {
-                var manager = new EnterpriseScheduleManagerTalleNex(esqItemIdGroup.Key);
-                manager.UpdateEventsForSchedules(esqItemIdGroup.ToList());
+                try
+                {
+                    var manager = new EnterpriseScheduleManagerTalleNex(esqItemIdGroup.Key);
+                    manager.UpdateEventsForSchedules(esqItemIdGroup.ToList());
+                }
+                catch (Exception ex)
+                {
+                    GeneralDBAccessor.InsertException(ex);
+                }
             }
         }
     }
