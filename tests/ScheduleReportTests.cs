@@ -1,8 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
 using MelriTia.ES_Interface;
+using MelriTia.ES_Manager_Classes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Models;
 using Xunit;
 
@@ -19,7 +22,7 @@ namespace MelriTia.Tests
             using (var files = new TestFiles(Database(Yesterday, weekNDay)))
             {
                 new ESUtilities().UpdateScheduleReport(11);
-                Assert.Equal(new[] { "1 13:00:00 1 7.5", "1 08:00:00 2 7.5", "2 07:30:00 9.5 23.75" }, Entries(files));
+                Assert.Equal(new[] { "1 13:00:00 1 2.5", "1 08:00:00 2 5", "2 07:30:00 9.5 23.75" }, Entries(files));
 
                 new ESUtilities().UpdateScheduleReport(11);
                 Assert.Equal(3, Entries(files).Length);
@@ -38,6 +41,22 @@ namespace MelriTia.Tests
                 new ESUtilities().UpdateScheduleReport(11);
 
                 Assert.Equal("13:00:00", string.Join(",", files.Database["ScheduleReportTimeEntry"].Select(row => row["EventStartTime"])));
+            }
+        }
+
+        [Fact]
+        public void AnUpdateThatFailsOnTheDatabaseLeavesTheNextUpdatesRunning()
+        {
+            using (var files = new TestFiles(Database(Yesterday)))
+            using (var manager = new ScheduleReportManger())
+            {
+                File.WriteAllText(JsonTableFile.Database.FilePath, "{");
+                Assert.ThrowsAny<Exception>(() => manager.UpdateReports());
+                Assert.ThrowsAny<Exception>(() => manager.UpdateReportsForSchedule(11));
+
+                File.WriteAllText(JsonTableFile.Database.FilePath, Database(Yesterday));
+                manager.UpdateReports();
+                Assert.Equal(3, Entries(files).Length);
             }
         }
 

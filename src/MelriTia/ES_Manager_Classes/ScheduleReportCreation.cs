@@ -69,7 +69,7 @@ namespace MelriTia.ES_Manager_Classes
                             EventStartTime = startTime,
                             EventEndTime = endTime,
                             TotalHours = totalHours.TotalHours,
-                            Cost = GetScheduleReportCost(scheduleReport)
+                            Cost = GetScheduleReportCost(scheduleReport, startTime)
                         };
                         db.ScheduleReportTimeEntries.InsertOnSubmit(entry);
                         db.ScheduleReportTimeEntries.Context.SubmitChanges();
@@ -110,7 +110,7 @@ namespace MelriTia.ES_Manager_Classes
         }
 
 
-        private double? GetScheduleReportCost(ScheduleReport schedReport)
+        private double? GetScheduleReportCost(ScheduleReport schedReport, TimeSpan blockStart)
         {
             var cost = 0.0 as double?;
             double? totalHours = 0.0 as double?;
@@ -143,6 +143,10 @@ namespace MelriTia.ES_Manager_Classes
                         endArray = end.Time.Split(':');
                         startTime = new TimeSpan(Convert.ToInt32(startArray[0]), Convert.ToInt32(startArray[1]), 0);
                         endTime = new TimeSpan(Convert.ToInt32(endArray[0]), Convert.ToInt32(endArray[1]), 0);
+                        if (startTime != new TimeSpan(blockStart.Hours, blockStart.Minutes, 0))
+                        {
+                            continue;
+                        }
                         totalHours = totalHours + (endTime - startTime).TotalHours;
                     }
 

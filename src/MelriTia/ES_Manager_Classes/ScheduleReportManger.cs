@@ -26,6 +26,8 @@ namespace MelriTia.ES_Manager_Classes
             if (reportEntriesTimer != null)
             {
                 reportEntriesTimer.Stop();
+                reportEntriesTimer.Elapsed -= OnTimer;
+                reportEntriesTimer.Dispose();
             }
         }
 
@@ -40,14 +42,19 @@ namespace MelriTia.ES_Manager_Classes
             if (reportEntriesTimer.Enabled)
             {
                 reportEntriesTimer.Enabled = false;
-                using (var db = new DatabaseAccessProvider().Get().Database)
+                try
                 {
-                    var scheduleReports = EnterpriseSchedulerDBAccessor.GetScheduleReports(db);
-                    foreach (var report in scheduleReports)
+                    using (var db = new DatabaseAccessProvider().Get().Database)
                     {
-                        CreateScheduleReport(report, db);
+                        var scheduleReports = EnterpriseSchedulerDBAccessor.GetScheduleReports(db);
+                        foreach (var report in scheduleReports)
+                        {
+                            CreateScheduleReport(report, db);
+                        }
                     }
-
+                }
+                finally
+                {
                     reportEntriesTimer.Enabled = true;
                 }
             }
@@ -58,14 +65,19 @@ namespace MelriTia.ES_Manager_Classes
             if (reportEntriesTimer.Enabled)
             {
                 reportEntriesTimer.Enabled = false;
-                using (var db = new DatabaseAccessProvider().Get().Database)
+                try
                 {
-                    var scheduleReports = EnterpriseSchedulerDBAccessor.GetScheduleReportsForSchedule(db, scheduleId);
-                    foreach (var report in scheduleReports)
+                    using (var db = new DatabaseAccessProvider().Get().Database)
                     {
-                        this.CreateScheduleReport(report, db);
+                        var scheduleReports = EnterpriseSchedulerDBAccessor.GetScheduleReportsForSchedule(db, scheduleId);
+                        foreach (var report in scheduleReports)
+                        {
+                            this.CreateScheduleReport(report, db);
+                        }
                     }
-
+                }
+                finally
+                {
                     reportEntriesTimer.Enabled = true;
                 }
             }
