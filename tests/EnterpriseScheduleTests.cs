@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -73,6 +74,23 @@ namespace MelriTia.Tests
                 Assert.Equal("1CAL1", (string)Rows("ScheduleEvent").Single(row => (int)row["Id"] == 4)["CalendarMne"]);
                 Assert.Empty(Rows("EnterpriseScheduleQueue"));
                 Assert.Equal("Enterprise schedule saved", (string)Rows("AuditLogEntry").Single()["Action"]);
+            }
+        }
+
+        [Fact]
+        public void ACalendarOnADayOfEveryMonthSkipsShorterMonthsAndACalendarBeingCreatedIsNotReferenced()
+        {
+            var database = Database.Replace("'2099-01-05', 'EndDate': '2099-01-07'", "'2099-01-01', 'EndDate': '2099-05-31'")
+                .Replace("'ScheduleEventId': 4, 'EventType': 1, 'DateYear': 255, 'DateMonth': 255, 'DateDOM': 255", "'ScheduleEventId': 4, 'EventType': 1, 'DateYear': 255, 'DateMonth': 255, 'DateDOM': 31")
+                .Replace("'Id': 8, 'EventId': 4, 'ScheduleId': 2, 'EventPriority': 12", "'Id': 8, 'EventId': 4, 'ScheduleId': 2, 'EventPriority': 12, 'CalendarMne': 'Processing', 'Processing': true");
+            using (new TestFiles(database, Controllers))
+            {
+                new ESUtilities().SaveEventsToController(new List<int> { 1, 2 }, 1);
+                WaitForUpdates(1);
+
+                var calendar = Rows("BACnetCalendars", true).Single(row => (string)row["Mne"] == "1CAL1");
+                Assert.Equal(new[] { "1/31", "3/31", "5/31" }, calendar["DateList"].Select(entry => $"{entry["Date"]["month"]}/{entry["Date"]["day_of_month"]}"));
+                Assert.Single(Schedule("2SCHED1")["SpecialEvents"]);
             }
         }
 
@@ -231,6 +249,40 @@ namespace MelriTia.Tests
             }
         }
 
+        [Fact]
+        public void AnEnterpriseScheduleWithoutCleanUpTimeDoesNotHideTheOnesDue()
+        {
+            var due = DateTime.Now.ToString("HH:mm:00");
+            using (new TestFiles("{ 'EnterpriseSchedule': [ { 'Id': 1 }, { 'Id': 2, 'CleanupEnabled': true, 'CleanupTime': '" + due + "' } ] }"))
+            {
+                var tasks = EnterpriseSchedulerDBAccessorTalleNex.GetEnterpriseSchedulesForCleanup(new FakeEnterpriseScheduleLogService());
+                Assert.Equal(2, tasks.Single().EnterpriseSchedId);
+            }
+        }
+
+        [Fact]
+        public void TheCleanUpToControllerTimerRunsAgainAfterADatabaseFailure()
+        {
+            using (new TestFiles(CleanupDatabase, Controllers))
+            {
+                var manager = new ScheduledCleanupManager(new FakeEnterpriseScheduleLogService());
+                try
+                {
+                    File.WriteAllText(JsonTableFile.Database.FilePath, "{");
+                    Thread.Sleep(2500);
+                    File.WriteAllText(JsonTableFile.Database.FilePath, CleanupDatabase);
+
+                    var utilities = new ESUtilities();
+                    var processId = utilities.CleanupEntSchedule(1, 7);
+                    WaitFor(() => utilities.CleanupStatus(processId).completeSchedules == 2);
+                }
+                finally
+                {
+                    manager.Close();
+                }
+            }
+        }
+
         [Theory]
         [InlineData("'EventType': 0, 'WeeklyDay': 1", 7, false)]
         [InlineData("'EventType': 0, 'WeeklyDay': 1", -1, true)]
@@ -292,6 +344,7 @@ namespace MelriTia.Tests
 
                     var status = utilities.CleanupStatus(processId);
                     Assert.Equal("error", status.error);
+                    Assert.True(status.hasError);
                     var error = status.errors.Single();
                     Assert.Equal(new[] { "2SCHED1", "Office" }, new[] { error.scheduleMne, error.block });
                     Assert.Contains("\"reason\":31", error.error);
