@@ -53,6 +53,27 @@ namespace MelriTia.Tests
             }
         }
 
+        [Fact]
+        public void ABackupThatFailsIsLoggedWhileTheOthersRunAndTheTimerGoesOn()
+        {
+            var database = JsonConvert.SerializeObject(new
+            {
+                User = new[] { new { Id = 3, IsAdmin = true } },
+                Systems = new[] { new { Id = 1, ImagesPath = "Images\\pic" } },
+                AutoNetworkBackupPreference = new[] { 9, 1 }.Select(systemId => new { Id = systemId, SystemId = systemId, Enabled = true, Type = 0, Time = "00:00:00", LastRan = DateTime.Now.AddDays(-2) })
+            });
+            using (var files = new TestFiles(database))
+            {
+                var manager = new AutoBackupManager(new PanelFileUtilites(), new SystemJobConfigurationFactory(new DatabaseAccessProvider()));
+                manager.OnTimer(null, null);
+                manager.OnTimer(null, null);
+                manager.Close();
+
+                Assert.Equal(2, files.Database["ExceptionLog"].Count());
+                Assert.True(DateTime.Now - (DateTime)files.Database["AutoNetworkBackupPreference"][1]["LastRan"] < TimeSpan.FromMinutes(1));
+            }
+        }
+
         /// <summary>At Thursday 10 December 2026, 10:30: is a backup of the type (0 daily, 1 weekly, 2 monthly) due?</summary>
         [Theory]
         [InlineData(0, 0, 0, "10:30", null, true)]

@@ -26,6 +26,8 @@ namespace MelriTia.PanelFileInterface
 
         private readonly ISystemJobConfigurationFactory systemJobConfigurationFactory;
 
+        private bool closed;
+
         //Panel files that are being rejected.
         private readonly List<PanelFileCompatibilityTypes> _rejectedPanelFileTypes = new List<PanelFileCompatibilityTypes>()
         {
@@ -45,6 +47,7 @@ namespace MelriTia.PanelFileInterface
 
         public void Close()
         {
+            closed = true;
             backupTimer.Stop();
         }
 
@@ -53,22 +56,36 @@ namespace MelriTia.PanelFileInterface
             if (backupTimer.Enabled)
             {
                 backupTimer.Enabled = false;
-                var currentTime = DateTime.Now;
-
-                var backupsToRun = GeneralDBAccessor.GetEnabledAutoBackups();
-
-                foreach (var enableAutoBackup in backupsToRun)
+                try
                 {
-                    if (TimeHasElasped(enableAutoBackup, currentTime))
-                    {
-                        InitializeBackup(enableAutoBackup);
+                    var currentTime = DateTime.Now;
 
-                        //Update the last time we ran.
-                        GeneralDBAccessor.UpdateLastRan(enableAutoBackup);
+                    var backupsToRun = GeneralDBAccessor.GetEnabledAutoBackups();
+
+                    foreach (var enableAutoBackup in backupsToRun)
+                    {
+                        try
+                        {
+                            if (TimeHasElasped(enableAutoBackup, currentTime))
+                            {
+                                InitializeBackup(enableAutoBackup);
+
+                                //Update the last time we ran.
+                                GeneralDBAccessor.UpdateLastRan(enableAutoBackup);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            GeneralDBAccessor.InsertException(ex);
+                        }
                     }
                 }
+                catch (Exception ex)
+                {
+                    GeneralDBAccessor.InsertException(ex);
+                }
 
-                backupTimer.Enabled = true;
+                backupTimer.Enabled = !closed;
             }
         }
 
