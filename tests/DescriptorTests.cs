@@ -76,6 +76,21 @@ namespace MelriTia.Tests
         }
 
         [Fact]
+        public void ADescriptorUpdateThatFailsIsLogged()
+        {
+            using (var files = Files(14))
+            {
+                var manager = new SystemDescriptorManager(new SystemJobConfigurationFactory(new DatabaseAccessProvider()).GetJobConfiguration(14));
+                File.WriteAllText(Path.Combine(files.Folder, "Controllers.json"), "{");
+                manager.DescriptorsChanged();
+                manager.OnTimer(null, null);
+
+                Assert.Single(files.Database["ExceptionLog"]);
+                Assert.Null(files.Database["JobData"]);
+            }
+        }
+
+        [Fact]
         public void EachSystemHasOneManagerAndAnUnknownSystemIsLogged()
         {
             using (var files = Files(22))

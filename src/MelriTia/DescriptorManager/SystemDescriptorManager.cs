@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Timers;
 using System.Threading.Tasks;
@@ -37,13 +38,20 @@ namespace MelriTia.DescriptorManager
             if (checkDescriptorFiles.Enabled)
             {
                 checkDescriptorFiles.Stop();
-                CancellationToken cancellationToken = new CancellationToken();
-                var pointFilesSync = new DescriptorsData();
-                pointFilesSync.UpdateDescriptors(systemJobConfiguration, cancellationToken);
-                JobDataAccessor.InsertDescriptorJobDataRecord(systemJobConfiguration);
+                try
+                {
+                    CancellationToken cancellationToken = new CancellationToken();
+                    var pointFilesSync = new DescriptorsData();
+                    pointFilesSync.UpdateDescriptors(systemJobConfiguration, cancellationToken);
+                    JobDataAccessor.InsertDescriptorJobDataRecord(systemJobConfiguration);
 
-                var gZipCompression = new GZipCompression(systemJobConfiguration);
-                gZipCompression.CompressDescriptorFiles();
+                    var gZipCompression = new GZipCompression(systemJobConfiguration);
+                    gZipCompression.CompressDescriptorFiles();
+                }
+                catch (Exception ex)
+                {
+                    GeneralDBAccessor.InsertException(ex);
+                }
             }
         }
 
