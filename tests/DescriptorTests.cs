@@ -91,6 +91,22 @@ namespace MelriTia.Tests
         }
 
         [Fact]
+        public void APointsReportUpdateThatFailsIsLogged()
+        {
+            using (var files = Files(23))
+            {
+                File.WriteAllText(Path.Combine(files.Folder, "Controllers.json"), "{");
+                new DescriptorService().PointsReportChanged(23);
+                for (var wait = 0; wait < 100 && !JsonTableFile.Database.Rows<JObject>("ExceptionLog").Any(); wait++)
+                {
+                    Thread.Sleep(100);
+                }
+
+                Assert.Single(files.Database["ExceptionLog"]);
+            }
+        }
+
+        [Fact]
         public void EachSystemHasOneManagerAndAnUnknownSystemIsLogged()
         {
             using (var files = Files(22))

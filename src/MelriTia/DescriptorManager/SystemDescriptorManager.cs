@@ -59,7 +59,14 @@ namespace MelriTia.DescriptorManager
         {
             Task.Factory.StartNew(() =>
             {
-                UpdatePointsReportFiles();
+                try
+                {
+                    UpdatePointsReportFiles();
+                }
+                catch (Exception ex)
+                {
+                    GeneralDBAccessor.InsertException(ex);
+                }
             });
         }
 
