@@ -75,6 +75,28 @@ namespace MelriTia.Tests
         }
 
         [Fact]
+        public void AStopDuringATickWaitsForItsMails()
+        {
+            var database = "{ " + Systems + @",
+                'AlarmNotificationRule': [ { 'Id': 1, 'SystemIds': [ 1 ] } ],
+                'AlarmNotificationRecipient': [ { 'RuleId': 1, 'SystemId': 1, 'Email': 'ann@example.com' } ],
+                'AlarmHistory': [ { 'Id': 11, 'SystemId': 1 }, { 'Id': 12, 'SystemId': 1 }, { 'Id': 13, 'SystemId': 1 } ],
+                'EmailAlarm': [ { 'Id': 1, 'AlarmHistoryId': 11 }, { 'Id': 2, 'AlarmHistoryId': 12 }, { 'Id': 3, 'AlarmHistoryId': 13 } ] }";
+            using (new TestFiles(database))
+            {
+                if (Directory.Exists(MailFolder))
+                {
+                    Directory.Delete(MailFolder, true);
+                }
+                var manager = new AlarmEmailManager(null);
+                manager.OnTimer(null, null);
+                manager.Close();
+
+                Assert.Equal(3, Directory.GetFiles(MailFolder).Length);
+            }
+        }
+
+        [Fact]
         public void TheCleanupDeletesOnlyTheOldAlarmHistoryOfSitesWithAutomaticCleanup()
         {
             var database = "{ " + Systems + @",

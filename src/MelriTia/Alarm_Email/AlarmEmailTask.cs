@@ -28,7 +28,7 @@ namespace MelriTia.Alarm_Email
 			this.alarmsToEmail = alarmsToEmail.ToList();
 		}
 
-		public bool AlarmEmailTaskRunning => emailTask != null && emailTask.Status == TaskStatus.Running;
+		public bool AlarmEmailTaskRunning => emailTask != null && !emailTask.IsCompleted;
 
 		public Task EmailTask => emailTask;
 
@@ -50,7 +50,8 @@ namespace MelriTia.Alarm_Email
 
 		public async Task Init()
 		{
-			await SendEmails();
+			emailTask = SendEmails();
+			await emailTask;
 		}
 
 		private async Task SendAlarmEmails(EmailAlarm alarm)
