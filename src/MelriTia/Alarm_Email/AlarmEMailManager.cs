@@ -41,9 +41,12 @@ namespace MelriTia.Alarm_Email
 			if (alarmEmailTasks.Count > 0)
 			{
 				List<Task> tasks = new List<Task>();
-				foreach (var item in alarmEmailTasks.Where(al => al.Value.AlarmEmailTaskRunning))
+				lock (alarmEmailTasks)
 				{
-					tasks.Add(item.Value.EmailTask);
+					foreach (var item in alarmEmailTasks.Where(al => al.Value.AlarmEmailTaskRunning))
+					{
+						tasks.Add(item.Value.EmailTask);
+					}
 				}
 				var tasksAry = tasks.ToArray();
 				Task.WaitAll(tasksAry);
@@ -58,9 +61,12 @@ namespace MelriTia.Alarm_Email
 				checkAlarmsTimer.Enabled = false;
 				try
 				{
-					foreach (var aet in alarmEmailTasks.Where(al => !al.Value.AlarmEmailTaskRunning).ToList())
+					lock (alarmEmailTasks)
 					{
-						alarmEmailTasks.Remove(aet.Key);
+						foreach (var aet in alarmEmailTasks.Where(al => !al.Value.AlarmEmailTaskRunning).ToList())
+						{
+							alarmEmailTasks.Remove(aet.Key);
+						}
 					}
 					if (alarmEmailTasks.Count == 0)
 					{
@@ -69,7 +75,10 @@ namespace MelriTia.Alarm_Email
 						foreach (var ruleId in ruleIds)
 						{
 							AlarmEmailTask aeTasks = new AlarmEmailTask(userInfoFactory, ruleId, abort.Token, alarmsToEmail);
-							alarmEmailTasks.Add(aeTasks.RuleId, aeTasks);
+							lock (alarmEmailTasks)
+							{
+								alarmEmailTasks.Add(aeTasks.RuleId, aeTasks);
+							}
 							await aeTasks.Init();
 						}
 					}
@@ -79,7 +88,7 @@ namespace MelriTia.Alarm_Email
 				{
 					GeneralDBAccessor.InsertException(ex);
 				}
-				checkAlarmsTimer.Enabled = true;
+				checkAlarmsTimer.Enabled = !abort.IsCancellationRequested;
 			}
 		}
 	}
