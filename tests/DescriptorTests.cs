@@ -76,6 +76,37 @@ namespace MelriTia.Tests
         }
 
         [Fact]
+        public void ADescriptorUpdateThatFailsIsLogged()
+        {
+            using (var files = Files(14))
+            {
+                var manager = new SystemDescriptorManager(new SystemJobConfigurationFactory(new DatabaseAccessProvider()).GetJobConfiguration(14));
+                File.WriteAllText(Path.Combine(files.Folder, "Controllers.json"), "{");
+                manager.DescriptorsChanged();
+                manager.OnTimer(null, null);
+
+                Assert.Single(files.Database["ExceptionLog"]);
+                Assert.Null(files.Database["JobData"]);
+            }
+        }
+
+        [Fact]
+        public void APointsReportUpdateThatFailsIsLogged()
+        {
+            using (var files = Files(23))
+            {
+                File.WriteAllText(Path.Combine(files.Folder, "Controllers.json"), "{");
+                new DescriptorService().PointsReportChanged(23);
+                for (var wait = 0; wait < 100 && !JsonTableFile.Database.Rows<JObject>("ExceptionLog").Any(); wait++)
+                {
+                    Thread.Sleep(100);
+                }
+
+                Assert.Single(files.Database["ExceptionLog"]);
+            }
+        }
+
+        [Fact]
         public void EachSystemHasOneManagerAndAnUnknownSystemIsLogged()
         {
             using (var files = Files(22))
