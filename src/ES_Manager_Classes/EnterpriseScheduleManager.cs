@@ -653,10 +653,10 @@ namespace MelriTia.ES_Manager_Classes
 
                 //Send the remaining events from database to Controller (removes events with no next event property that are in the past, clears out Controller properties for Next Event) 
                 logDetails.AppendLine("Sending events from database. Result was success : ");
-                var result1 = schedMan.SendEventsFromDatabase(null, out bacnetMnemonic, out errorMessage, false, logService);
-                logDetails.Append((result1 != (byte)EnterpriseSchedulerStatusEnum.HasErrors).ToString() + "");
+                var sendEventsResult = schedMan.SendEventsFromDatabase(null, out bacnetMnemonic, out errorMessage, false, logService);
+                logDetails.Append((sendEventsResult != (byte)EnterpriseSchedulerStatusEnum.HasErrors).ToString() + "");
 
-                if (cleanUpSuccess && result1 != (byte)EnterpriseSchedulerStatusEnum.HasErrors)
+                if (cleanUpSuccess && sendEventsResult != (byte)EnterpriseSchedulerStatusEnum.HasErrors)
                 {
                     logDetails.AppendLine("Clean up task finished successfully.");
 
@@ -800,10 +800,10 @@ namespace MelriTia.ES_Manager_Classes
             List<ScheduleEvent> existingCalendarEvents =
                 EnterpriseSchedulerDBAccessor.GetCalendarEventsCreatedForSchedules(scheduleIdsInDevice, logService);
 
-            var groupedCalendarEvents1 = calendarEvents.GroupBy(scheduleEvent => scheduleEvent.EventId,
+            var groupedCalendarEventsToCreate = calendarEvents.GroupBy(scheduleEvent => scheduleEvent.EventId,
                 scheduleEvent => scheduleEvent);
             //We're going to create all of these, because the ones we are creating are most commonly for single events or events that span days.
-            foreach (IGrouping<int, ScheduleEvent> scheduleEventsForEvent in groupedCalendarEvents1)
+            foreach (IGrouping<int, ScheduleEvent> scheduleEventsForEvent in groupedCalendarEventsToCreate)
             {
                 //If an error occurs on any event, the last error will be returned in this object
                 CreateCalendars(scheduleEventsForEvent, logService, out var eventBACnetError);
@@ -812,9 +812,9 @@ namespace MelriTia.ES_Manager_Classes
 
             //Now we're going to ensure the groups are there, because the ones that are established are the same for each object created, and if they're
             // missing, we don't have to bother checking each and every event.
-            var groupedCalendarEvents2 = existingCalendarEvents.GroupBy(scheduleEvent => scheduleEvent.EventId,
+            var groupedExistingCalendarEvents = existingCalendarEvents.GroupBy(scheduleEvent => scheduleEvent.EventId,
                 scheduleEvent => scheduleEvent);
-            foreach (IGrouping<int, ScheduleEvent> scheduleEventsForEvent in groupedCalendarEvents2)
+            foreach (IGrouping<int, ScheduleEvent> scheduleEventsForEvent in groupedExistingCalendarEvents)
             {
                 CheckCalendars(scheduleEventsForEvent, logService);
             }

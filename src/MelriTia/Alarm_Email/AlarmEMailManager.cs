@@ -74,12 +74,12 @@ namespace MelriTia.Alarm_Email
 						List<EmailAlarm> alarmsToEmail = GeneralDBAccessor.GetAlarmsToEmail();
 						foreach (var ruleId in ruleIds)
 						{
-							AlarmEmailTask aeTasks = new AlarmEmailTask(userInfoFactory, ruleId, abort.Token, alarmsToEmail);
+							AlarmEmailTask alarmEmailTask = new AlarmEmailTask(userInfoFactory, ruleId, abort.Token, alarmsToEmail);
 							lock (alarmEmailTasks)
 							{
-								alarmEmailTasks.Add(aeTasks.RuleId, aeTasks);
+								alarmEmailTasks.Add(alarmEmailTask.RuleId, alarmEmailTask);
 							}
-							await aeTasks.Init();
+							await alarmEmailTask.Init();
 						}
 					}
 

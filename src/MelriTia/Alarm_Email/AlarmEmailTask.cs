@@ -60,8 +60,8 @@ namespace MelriTia.Alarm_Email
 			{
 				AlarmNotificationItem rule = GeneralDBAccessor.GetAlarmRule(userInfoFactory, RuleId);
 				int alarmHistoryId = alarm.AlarmHistoryId;
-				int SystemId = GeneralDBAccessor.GetSystemIdFromAlarm(alarmHistoryId);
-				string recipients = rule.GetRecipients(SystemId);
+				int systemId = GeneralDBAccessor.GetSystemIdFromAlarm(alarmHistoryId);
+				string recipients = rule.GetRecipients(systemId);
 				if (rule.CanEmailAlarm(alarmHistoryId) && !string.IsNullOrEmpty(recipients))
 				{
 					AlarmEmail mail = new AlarmEmail(alarm, RuleId);

@@ -91,7 +91,7 @@ namespace MelriTia.AppPoolInterface
         {
             lock (locker)
             {
-                List<string> nextClientReport = new List<string>();
+                List<string> clientsToRemove = new List<string>();
                 foreach (var client in clients)
                 {
                     if(client.Key != clientName)
@@ -103,14 +103,14 @@ namespace MelriTia.AppPoolInterface
                         catch (Exception)
                         {
                             // client not getting pingable at the moment. Add it to the list of clients to remove
-                            nextClientReport.Add(client.Key);
+                            clientsToRemove.Add(client.Key);
                         }
                     }
                 }
 
-                if(nextClientReport.Count > 0)
+                if(clientsToRemove.Count > 0)
                 {
-                    foreach (var client in nextClientReport)
+                    foreach (var client in clientsToRemove)
                     {
                         clients.Remove(client);
                     }

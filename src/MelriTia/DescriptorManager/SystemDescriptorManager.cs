@@ -41,8 +41,8 @@ namespace MelriTia.DescriptorManager
                 try
                 {
                     CancellationToken cancellationToken = new CancellationToken();
-                    var pointFilesSync = new DescriptorsData();
-                    pointFilesSync.UpdateDescriptors(systemJobConfiguration, cancellationToken);
+                    var descriptorsData = new DescriptorsData();
+                    descriptorsData.UpdateDescriptors(systemJobConfiguration, cancellationToken);
                     JobDataAccessor.InsertDescriptorJobDataRecord(systemJobConfiguration);
 
                     var gZipCompression = new GZipCompression(systemJobConfiguration);

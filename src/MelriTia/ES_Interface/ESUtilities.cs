@@ -46,15 +46,15 @@ namespace MelriTia.ES_Interface
 
         public void UpdateScheduleReport(int? scheduleId)
         {
-            using (var scheduleReportEntry = new ScheduleReportManger())
+            using (var scheduleReportManager = new ScheduleReportManger())
             {
                 if (scheduleId != null)
                 {
-                    scheduleReportEntry.UpdateReportsForSchedule((int)scheduleId);
+                    scheduleReportManager.UpdateReportsForSchedule((int)scheduleId);
                 }
                 else
                 {
-                    scheduleReportEntry.UpdateReports();
+                    scheduleReportManager.UpdateReports();
                 }
 
             }

@@ -117,7 +117,7 @@ namespace MelriTia.ES_Manager_Classes
             using (var db = new DatabaseAccessProvider().Get().Database)
             {
                 var scheduleEvent = db.Events.Where(evt => evt.Id == schedReport.EventId).FirstOrDefault();
-                var desc = db.EnterpriseSchedules.Where(enterpriseSchedule =>
+                var dataType = db.EnterpriseSchedules.Where(enterpriseSchedule =>
                     enterpriseSchedule.Id == schedReport.EnterpriseScheduleId).Select(enterpriseSchedule => enterpriseSchedule.DataType).FirstOrDefault() ?? 0;
                 if (scheduleEvent != null)
                 {
@@ -130,7 +130,7 @@ namespace MelriTia.ES_Manager_Classes
                     TimeSpan endTime = new TimeSpan(0, 0, 0);
                     for (var i = 0; i < tvs.Count; i = i + 2)
                     {
-                        if (desc == 9)
+                        if (dataType == 9)
                         {
                             if ((Convert.ToInt32(tvs[i].Value) == 0))
                             {
