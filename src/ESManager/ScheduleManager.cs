@@ -425,10 +425,6 @@ namespace MelriTia.ES_Manager_Classes
           {
             retry = false;
 
-            BACnetCalendar results = new BACnetCalendar
-            {
-              Mne = retURL
-            };
             retVal = retURL;
             calendarBACnetError = null;
 

@@ -48,8 +48,7 @@ namespace MelriTia.Alarm_Email
 						tasks.Add(item.Value.EmailTask);
 					}
 				}
-				var tasksAry = tasks.ToArray();
-				Task.WaitAll(tasksAry);
+				Task.WaitAll(tasks.ToArray());
 			}
 			abort.Dispose();
 		}

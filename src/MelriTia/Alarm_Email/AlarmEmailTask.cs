@@ -65,10 +65,8 @@ namespace MelriTia.Alarm_Email
 				if (rule.CanEmailAlarm(alarmHistoryId) && !string.IsNullOrEmpty(recipients))
 				{
 					AlarmEmail mail = new AlarmEmail(alarm, RuleId);
-					var body = mail.EmailBody;
-					string subject = mail.EmailSubject;
 					SmtpMailer smtpMailer = new SmtpMailer(mail.SiteId);
-					await smtpMailer.SendEmail2Async(recipients, subject, body);
+					await smtpMailer.SendEmail2Async(recipients, mail.EmailSubject, mail.EmailBody);
 				}
 			}
 			catch (Exception ex)

@@ -10,15 +10,13 @@ namespace MelriTia.ES_Interface
         public string CleanupEntSchedule(int entId, int daysOfDormancy,  int? userId = null, string ipAddress = null, string changeReason = "")
         {
             var manager = new EnterpriseScheduleManagerTalleNex(entId);
-            var processId = manager.CleanupEntSchedule(entId, daysOfDormancy, false, userId, ipAddress, changeReason);
-            return processId;
+            return manager.CleanupEntSchedule(entId, daysOfDormancy, false, userId, ipAddress, changeReason);
         }
 
         public ESCleanupResult CleanupStatus(string processId, int abort = 0)
         {
             var manager = new EnterpriseScheduleManagerTalleNex();
-            var status = manager.CleanupStatus(processId, abort);
-            return status;
+            return manager.CleanupStatus(processId, abort);
         }
 
         public bool PingService()

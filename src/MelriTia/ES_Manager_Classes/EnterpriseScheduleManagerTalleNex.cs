@@ -116,10 +116,9 @@ namespace MelriTia.ES_Manager_Classes
                     }
 
                     result.hasError = hasError;
-                    int totalChildSchedCheck = totalChildSched;
                     if (hasError)
                     {
-                        if (completedChildSched == totalChildSchedCheck)
+                        if (completedChildSched == totalChildSched)
                         {
                             result.error = "error";
                             result.status = ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_BACnetError;
@@ -130,7 +129,7 @@ namespace MelriTia.ES_Manager_Classes
                             result.status = ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_ValidationInProgress;
                         }
                     }
-                    else if (completedChildSched == totalChildSchedCheck)
+                    else if (completedChildSched == totalChildSched)
                     {
                         result.error = "success";
                         result.status = ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_Success;
@@ -141,14 +140,14 @@ namespace MelriTia.ES_Manager_Classes
                         result.status = ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_ValidationInProgress;
                     }
 
-                    logService.InfoLogger.LogMessage($"Completed clean up tasks {completedChildSched}/{totalChildSchedCheck}. Overall status for Process Id {processId} is \"{result.error}\"", methodInfo);
-                    if (completedChildSched == totalChildSchedCheck)
+                    logService.InfoLogger.LogMessage($"Completed clean up tasks {completedChildSched}/{totalChildSched}. Overall status for Process Id {processId} is \"{result.error}\"", methodInfo);
+                    if (completedChildSched == totalChildSched)
                     {
                         CleanupComplete(processId, hasError, userId, ipAddress, changeReason, logService);
                     }
 
                     result.completeSchedules = completedChildSched;
-                    result.totalSchedules = totalChildSchedCheck;
+                    result.totalSchedules = totalChildSched;
                     result.processId = processId;
                 }
                 else

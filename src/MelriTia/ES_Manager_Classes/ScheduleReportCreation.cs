@@ -112,8 +112,8 @@ namespace MelriTia.ES_Manager_Classes
 
         private double? GetScheduleReportCost(ScheduleReport schedReport, TimeSpan blockStart)
         {
-            var cost = 0.0 as double?;
-            double? totalHours = 0.0 as double?;
+            double? cost = 0.0;
+            double? totalHours = 0.0;
             using (var db = new DatabaseAccessProvider().Get().Database)
             {
                 var scheduleEvent = db.Events.Where(evt => evt.Id == schedReport.EventId).FirstOrDefault();

@@ -269,7 +269,6 @@ namespace MelriTia.ES_Manager_Classes
             EnterpriseScheduleManager manager;
 
             var loc = new CodeLocation { ClassName = "ScheduledCleanupManager", FunctionName = "CleanupEventsInController" };
-            var locPairs = new[] { new KeyValuePair<string, string>("enterpriseScheduleId", enterpriseScheduleId.ToString()) };
 
             var logDetails = new StringBuilder($"Pulling first 20 clean up task for Enterprise Schedule Id {enterpriseScheduleId} from in-memory list");
             var didSomething = false;
