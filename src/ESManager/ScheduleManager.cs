@@ -10,6 +10,7 @@ using Reliable.WebView.Core.Legacy.EnterpriseSchedules;
 using Reliable.WebView.Core.Legacy.EnterpriseSchedules.Logging;
 using Reliable.CrossCuttingServices.Logging;
 using DaldaTo;
+using MelriTia.ES_Interface;
 using Newtonsoft.Json.Linq;
 using Reliable.CrossCuttingUtilities.Extensions;
 using System.Text.RegularExpressions;
@@ -602,7 +603,7 @@ namespace MelriTia.ES_Manager_Classes
 
             logAsError = true;
 
-            EnterpriseSchedulerDBAccessor.SetEnterpriseScheduleQueueStatus(scheduleId, 508, errorClass, reason, logDetails);
+            EnterpriseSchedulerDBAccessor.SetEnterpriseScheduleQueueStatus(scheduleId, (int)ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_BACnetError, errorClass, reason, logDetails);
           }
         }
         if (forceUpdate || !identical)
@@ -631,7 +632,7 @@ namespace MelriTia.ES_Manager_Classes
       }
       catch (Exception ex)
       {
-        EnterpriseSchedulerDBAccessor.SetEnterpriseScheduleQueueStatus(scheduleId, 504);
+        EnterpriseSchedulerDBAccessor.SetEnterpriseScheduleQueueStatus(scheduleId, (int)ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_Unknown);
 
         errorCode = "{\"type\" : 0 , \"reason\" : 56 }";
         errorDescription = ex.Message;
@@ -1219,13 +1220,13 @@ namespace MelriTia.ES_Manager_Classes
           logDetailsBuilder.AppendLine(string.Format("Error Class: {0}", errorClass));
           logDetailsBuilder.AppendLine(string.Format("Error Reason: {0}", reason));
 
-          EnterpriseSchedulerDBAccessor.SetEnterpriseScheduleQueueStatus(scheduleId, 508, errorClass, reason, logDetailsBuilder);
+          EnterpriseSchedulerDBAccessor.SetEnterpriseScheduleQueueStatus(scheduleId, (int)ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_BACnetError, errorClass, reason, logDetailsBuilder);
         }
         catch (Exception ex)
         {
           GeneralDBAccessor.InsertException(ex);
 
-          EnterpriseSchedulerDBAccessor.SetEnterpriseScheduleQueueStatus(scheduleId, 504);
+          EnterpriseSchedulerDBAccessor.SetEnterpriseScheduleQueueStatus(scheduleId, (int)ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_Unknown);
         }
       }
       else

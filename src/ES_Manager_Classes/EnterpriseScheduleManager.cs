@@ -1,3 +1,4 @@
+using MelriTia.ES_Interface;
 using Newtonsoft.Json.Linq;
 using RCWebViewDBLibrary;
 using RCWebViewDBLibrary.Components.Audit_Log;
@@ -668,7 +669,7 @@ namespace MelriTia.ES_Manager_Classes
                         ["userId"] = userId,
                         ["ipAddress"] = ipAddress
                     };
-                    result.Status = 200;
+                    result.Status = (int)ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_Success;
                 }
                 else
                 {
@@ -684,7 +685,7 @@ namespace MelriTia.ES_Manager_Classes
                         ["ipAddress"] = ipAddress
                     };
                     result.Error = bacnetMnemonic;
-                    result.Status = 504; //Timeout
+                    result.Status = (int)ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_Unknown; //Timeout
 
                     logDetails.Append(" Error was \"" + result.Error + "\"");
                 }
@@ -698,7 +699,7 @@ namespace MelriTia.ES_Manager_Classes
                     result.HasError = true;
                 }
 
-                result.Status = 504; //Timeout
+                result.Status = (int)ErrorStatusEnterpriseSched.ErrorStatusEnterpriseSched_Unknown; //Timeout
                 result.Error = e.Message;
 
                 logDetails.Append(" Error was \"" + result.Error + "\"");

@@ -34,7 +34,7 @@ namespace MelriTia.ES_Manager_Classes
         {
             try
             {
-                list = new CWeeklyEvent[7];
+                list = new CWeeklyEvent[DaysInWeek];
 
                 //Grab all entries that are weekly events
                 var eventsOnly =
@@ -72,7 +72,7 @@ namespace MelriTia.ES_Manager_Classes
         {
             try
             {
-                list = new CWeeklyEvent[7];
+                list = new CWeeklyEvent[DaysInWeek];
 
                 var enterpriseSchedule = LegacyDataAccessor.GetEnterpriseSchedule(entId);
                 for (var i = 1; i <= weeklyEvents.Count && i <= DaysInWeek; i++)
