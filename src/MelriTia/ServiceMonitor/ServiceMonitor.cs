@@ -49,10 +49,7 @@ namespace MelriTia.ServiceMonitor
 				{
 					try
 					{
-						if (Thread.CurrentThread.Name == null)
-						{
-							Thread.CurrentThread.Name = ServiceMonitorThreadName;
-						}
+						NameCurrentThread(ServiceMonitorThreadName);
 
 						while (!runContext.ServiceShutdownToken.IsCancellationRequested)
 						{
@@ -223,10 +220,7 @@ namespace MelriTia.ServiceMonitor
 
 				Task<IServiceBeingMonitored> aquireTask = Task.Run(() =>
 					{
-						if (Thread.CurrentThread.Name == null)
-						{
-							Thread.CurrentThread.Name = ConnectWithServiceThreadName;
-						}
+						NameCurrentThread(ConnectWithServiceThreadName);
 
 						try
 						{
@@ -335,6 +329,17 @@ namespace MelriTia.ServiceMonitor
 		}
 
 		/// <summary>
+		/// Names the current thread unless it already has a name: a thread's name can be set only once.
+		/// </summary>
+		private static void NameCurrentThread(string name)
+		{
+			if (Thread.CurrentThread.Name == null)
+			{
+				Thread.CurrentThread.Name = name;
+			}
+		}
+
+		/// <summary>
 		/// Returns whether the ping operation failed or not for the specific system id.
 		/// </summary>
 		private bool PerformServiceProbe(CancellationTokenSource serviceResponsiveToken, IServiceBeingMonitored serviceBeingMonitored, int systemId)
@@ -347,10 +352,7 @@ namespace MelriTia.ServiceMonitor
 
 				Task<bool> serviceProbeTask = Task.Run(() =>
 					{
-						if (Thread.CurrentThread.Name == null)
-						{
-							Thread.CurrentThread.Name = GetLastModifiedThreadName + systemId.ToString();
-						}
+						NameCurrentThread(GetLastModifiedThreadName + systemId.ToString());
 
 						return serviceBeingMonitored.CanServiceReachSystem(systemId);
 					},
